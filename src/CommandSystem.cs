@@ -1,0 +1,5 @@
+/// <summary>
+/// Adds no behavior; only the base module tracking applies.
+/// </summary>
+public class CommandSystem : ShipSystem<CommandModule> {
+}

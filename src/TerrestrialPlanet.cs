@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A Planet subtype with no extra behaviour.
+/// </summary>
+public class TerrestrialPlanet : Planet {
+
+}
