@@ -1,7 +1,5 @@
-using ResourceManagement;
 using System;
 using System.Collections.Generic;
-using XLSXAsset;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -242,12 +240,12 @@ public class GameWorld : Manager<GameWorld>
     }
 
     /// <summary>
-    /// Only runs during flight. Once the player leaves the current sector, coordinates are
+    /// Only runs in game (IN_GAME). Once the player leaves the current sector, coordinates are
     /// normalized into the new sector and the ship is moved to the matching local position.
     /// </summary>
     public void OrderedUpdate()
     {
-        if (GameManager.Context != GameManager.GameContext.FLIGHT)
+        if (GameManager.Context != GameManager.GameContext.IN_GAME)
             return;
 
         if (_playerCoordinates != null)

@@ -67,7 +67,7 @@ public class InputController : MonoBehaviour
   #endregion
 
   /// <summary>
-  /// Nothing is read until there is a player ship and the game context is IN_BATTLE.
+  /// Nothing is read until there is a player ship and the game context is IN_GAME.
   /// </summary>
   void Update ()
   {
@@ -76,7 +76,7 @@ public class InputController : MonoBehaviour
       return;
     }
 
-    if (GameManager.Context != GameContext.IN_BATTLE) {
+    if (GameManager.Context != GameManager.GameContext.IN_GAME) {
       return;
     }
 
@@ -100,7 +100,7 @@ public class InputController : MonoBehaviour
       GamepadControl ();
     }
 
-    // This counts up every frame in battle and is zeroed whenever the lock changes.
+    // This counts up every frame in game and is zeroed whenever the lock changes.
     lockTimer += Time.deltaTime;
   }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sirenix.Serialization;
 
 /// <summary>
 /// Map marker that follows its persistent object, fades in and out over two seconds, and grows with

@@ -1,5 +1,4 @@
 using System;
-using Modifiers;
 using UnityEngine;
 
 public class MissileSystem : ShipSystem<MissileModule> {

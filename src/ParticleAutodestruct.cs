@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Removes a particle effect once all its systems have finished, returning it to the pool when

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Spawns the player ship at the sector start and reloads the quick save whenever the ship is lost.

@@ -241,13 +241,13 @@ public class Ship : PersistentObject {
   }
 
   /// <summary>
-  /// Runs only in the arena: repairs the single most damaged module each frame, then derives hull
+  /// Runs only in game (IN_GAME): repairs the single most damaged module each frame, then derives hull
   /// integrity and checks for collapse.
   /// </summary>
   private void Update() {
 
     float totalIntegrity = 0;
-    if ( GameManager.Context != GameContext.ARENA ) {
+    if ( GameManager.Context != GameManager.GameContext.IN_GAME ) {
       return;
     }
 

@@ -2,17 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Pairs a Stat with an integer value and a damageEfficacy flag.
-/// </summary>
-[System.Serializable]
-public struct ModuleStat
-{
-    public Stat stat;
-    public int value;
-    public bool damageEfficacy;
-}
-
-/// <summary>
 /// Stores a disposition value for a pair of teams.
 /// </summary>
 [System.Serializable]

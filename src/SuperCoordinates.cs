@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Sirenix.Serialization;
 
 /// <summary>
 /// Position split into an integer sector grid index plus a local offset from that sector's centre.
