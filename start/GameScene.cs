@@ -1,0 +1,368 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Builds the game scene and its prefabs in code, as the engine would load them: prefabs under one
+// inactive holder, the scene's own objects built inactive and then activated together.
+public class GameScene
+{
+    public const int ShipLayer = 8, ObstacleLayer = 9, DroneLayer = 10, MissileLayer = 11, DropLayer = 12;
+
+    readonly List<GameObject> roots = new List<GameObject>();
+    readonly Transform prefabs;
+    readonly Dictionary<string, GameObject> modules = new Dictionary<string, GameObject>();
+    public readonly List<GameObject> managerPrefabs = new List<GameObject>();
+
+    public GameScene()
+    {
+        Engine.Reset();
+        LayerMask.SetLayerName(ShipLayer, "Ship");
+        LayerMask.SetLayerName(ObstacleLayer, "Obstacle");
+        LayerMask.SetLayerName(DroneLayer, "Drone");
+        LayerMask.SetLayerName(MissileLayer, "Missile");
+        LayerMask.SetLayerName(DropLayer, "Drop");
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        prefabs = holder.transform;
+    }
+
+    // Builds the game scene and starts it: every object gets Awake and OnEnable.
+    public static GameScene Build()
+    {
+        var scene = new GameScene();
+        scene.BuildGame();
+        Engine.Activate(scene.roots.ToArray());
+        return scene;
+    }
+
+    // ---- shapes that repeat
+
+    public GameObject Root(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (var t in components) go.AddComponent(t);
+        roots.Add(go);
+        return go;
+    }
+
+    public static GameObject Child(Transform parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, Array.FindAll(components, t => t == typeof(RectTransform)));
+        go.transform.SetParent(parent, false);
+        foreach (var t in components)
+            if (t != typeof(RectTransform)) go.AddComponent(t);
+        return go;
+    }
+
+    public GameObject Prefab(string name, params Type[] components) { return Child(prefabs, name, components); }
+
+    public static T Add<T>(GameObject go, Action<T> init = null) where T : Component
+    {
+        var c = go.GetComponent<T>() ?? go.AddComponent<T>();
+        init?.Invoke(c);
+        return c;
+    }
+
+    public static Material Art(Color color) { return new Material(color); }
+
+    public static AudioClip Clip(string name, float seconds = 0.5f) { return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false); }
+
+    static Rigidbody Body(GameObject go, float mass = 1f, float drag = 0f)
+    {
+        return Add<Rigidbody>(go, r =>
+        {
+            r.mass = mass;
+            r.drag = drag;
+            r.useGravity = false;
+            r.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        });
+    }
+
+    static ParticleSystem Particles(Transform parent, string name, int burst, float rate, bool loop)
+    {
+        return Add<ParticleSystem>(Child(parent, name), p => { p.burst = burst; p.rate = rate; p.loop = loop; p.startLifetime = 0.5f; p.duration = 0.5f; });
+    }
+
+    static Text Label(Transform parent, string name) { return Add<Text>(Child(parent, name, typeof(RectTransform))); }
+
+    static TextMeshProUGUI TmpLabel(Transform parent, string name) { return Add<TextMeshProUGUI>(Child(parent, name, typeof(RectTransform))); }
+
+    // ---- the game scene
+
+    public GameWorld world;
+    public GameSector startSector;
+    public Ship playerShipPrefab;
+    public PrefabFactory prefabFactory;
+    public PrefabFactory moduleFactory;
+    public Technology hullIntegrity;
+
+    void BuildGame()
+    {
+        BuildModulePrefabs();
+        BuildEffectPrefabs();
+        playerShipPrefab = BuildShip(prefabs, "Player Ship", TeamId.PLAYER, new[]
+        {
+            ("Bridge", 0, 0), ("Turret", 0, 1), ("Turret", 1, 0), ("Armor", -1, 0), ("Missile Bay", 0, 2),
+            ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1), ("Cargo", 0, -2),
+        }, 12, 2);
+        Add<CargoSystem>(playerShipPrefab.gameObject);
+        managerPrefabs.Add(playerShipPrefab.gameObject);
+
+        var gm = Root("GameManager", typeof(GameManager));
+        gm.GetComponent<GameManager>().transitories = Child(gm.transform, "Transitories").transform;
+
+        var sectorPrefab = Prefab("Sector", typeof(GameSector));
+        var worldGo = Root("GameWorld", typeof(GameWorld));
+        world = worldGo.GetComponent<GameWorld>();
+        world.defaultSectorPrefab = sectorPrefab.GetComponent<GameSector>();
+        startSector = Child(worldGo.transform, "sector_alpha_0_0", typeof(GameSector)).GetComponent<GameSector>();
+        startSector.playerStart = new Vector3(0, 0, 0);
+
+        hullIntegrity = ScriptableObject.CreateInstance<Technology>();
+        hullIntegrity.name = hullIntegrity.techId = "HULL_INTEGRITY";
+        hullIntegrity.techName = "Hull Integrity";
+        Add<TechnologyManager>(Root("TechnologyManager"), t => t.technologies.Add(hullIntegrity));
+
+        BuildTeams();
+
+        var pm = Root("PrefabManager", typeof(PrefabManager), typeof(PrefabFactory));
+        prefabFactory = pm.GetComponent<PrefabFactory>();
+        prefabFactory.prefabs.AddRange(managerPrefabs);
+
+        var map = Root("MapManager", typeof(MapManager));
+        map.GetComponent<MapManager>().mapContainer = Child(map.transform, "Map Elements").transform;
+
+        BuildSound();
+        var player = BuildPlayer();
+        BuildUI(player);
+        BuildShipbuilder();
+
+        Root("VisibilityManager", typeof(VisibilityManager));
+        Root("GameTaskManager", typeof(GameTaskManager));
+        Add<EnvironmentManager>(Root("EnvironmentManager"), e => e.backdrop = player.cameraController.gameBackdrop);
+        Add<SectorStart>(Root("SectorStart"), s => s.playerShipPrefab = playerShipPrefab);
+        Root("InputController", typeof(InputController));
+        var dev = Root("DevUtil", typeof(RectTransform));
+        Add<DevUtil>(dev, d => d.fpsDisplay = Label(dev.transform, "FPS"));
+    }
+
+    void BuildTeams()
+    {
+        var tm = Root("TeamManager", typeof(TeamManager)).GetComponent<TeamManager>();
+        tm.friendlyColor = new Color(0, 1, 0);
+        tm.enemyColor = new Color(1, 0, 0);
+        foreach (var (stat, value) in new[]
+        {
+            (Stat.ARMOR, 5), (Stat.ENERGY_RESERVES, 100), (Stat.ENERGY_PRODUCTION_100, 500),
+            (Stat.PLASMA_DAMAGE, 10), (Stat.PLASMA_RANGE, 60), (Stat.MISSILES_RANGE, 150),
+            (Stat.MISSILES_DAMAGE, 40), (Stat.MISSILES_MAX, 4), (Stat.REPAIR_RATE_100, 100),
+            (Stat.DROP_PICKUP_RANGE, 15),
+        })
+            tm.defaultStats.Add(new BaseStat { stat = stat, value = value });
+        tm.startingDispositions.Add(new TeamDisposition { team1 = TeamId.PLAYER, team2 = TeamId.LEGION, disposition = -100 });
+        tm.defaultTeamPrefab = Prefab("Team", typeof(Team)).GetComponent<Team>();
+        foreach (var id in new[] { TeamId.PLAYER, TeamId.LEGION })
+            Add<Team>(Child(tm.transform, id.ToString()), t => t.teamId = id);
+    }
+
+    void BuildSound()
+    {
+        var sm = Root("SoundManager", typeof(SoundManager)).GetComponent<SoundManager>();
+        foreach (SoundManager.GameSound sound in Enum.GetValues(typeof(SoundManager.GameSound)))
+            sm.gameSounds.Add(new SoundEntry { gameSound = sound, sounds = new List<AudioClip> { Clip(sound.ToString()) } });
+        sm.audioPrefab = Prefab("Audio", typeof(AudioSource)).GetComponent<AudioSource>();
+        sm.microphone = Child(sm.transform, "Listener", typeof(AudioListener)).GetComponent<AudioListener>();
+        sm.micElevation = 20;
+    }
+
+    Player BuildPlayer()
+    {
+        var player = Root("Player", typeof(Player)).GetComponent<Player>();
+        var cc = Add<CameraController>(Child(player.transform, "Camera Rig"), c =>
+        {
+            c.zoomRate = 0.5f;
+            c.minGameElevation = 20;
+            c.maxGameElevation = 80;
+            c.minMapElevation = 200;
+            c.maxMapElevation = 2000;
+            c.startMapHeight = 1000;
+        });
+        var cam = Child(cc.transform, "Game Camera", typeof(Camera));
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(0, 80, 0);
+        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        cc.gameCamera = cam.GetComponent<Camera>();
+        var mapCam = Child(cc.transform, "Map Camera", typeof(Camera));
+        mapCam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        cc.mapCamera = mapCam.GetComponent<Camera>();
+        var mapCanvas = Child(cc.transform, "Map Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+        ((RectTransform)mapCanvas.transform).sizeDelta = new Vector2(Camera.ScreenWidth, Camera.ScreenHeight);
+        cc.mapCanvas = mapCanvas.GetComponent<CanvasGroup>();
+        var backdrop = Child(cc.transform, "Backdrop", typeof(MeshRenderer), typeof(Backdrop));
+        backdrop.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.black);
+        backdrop.transform.position = new Vector3(0, -50, 0);
+        cc.gameBackdrop = backdrop.GetComponent<Backdrop>();
+        player.cameraController = cc;
+        return player;
+    }
+
+    void BuildUI(Player player)
+    {
+        var ui = Root("UIManager", typeof(RectTransform), typeof(Canvas), typeof(UIManager), typeof(AudioSource)).GetComponent<UIManager>();
+        ui.showTutorial = true;
+        ui.uiSounds = new Dictionary<UISound, AudioClip>();
+        foreach (UISound sound in Enum.GetValues(typeof(UISound))) ui.uiSounds[sound] = Clip("UI " + sound);
+        ui.tutorialScreen = Child(ui.transform, "Tutorial", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        var edgedar = Child(ui.transform, "Edgedar", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(CanvasFader), typeof(Edgedar));
+        ((RectTransform)edgedar.transform).sizeDelta = new Vector2(Camera.ScreenWidth, Camera.ScreenHeight);
+        ui.edgedar = edgedar.GetComponent<Edgedar>();
+
+        var hud = Child(ui.transform, "HUD", typeof(RectTransform));
+        Add<ShipStats>(hud, s =>
+        {
+            s.energyBar = Add<StatusBar>(Child(hud.transform, "Energy Bar", typeof(RectTransform)), b => b.fill = Add<Image>(Child(b.transform, "Fill", typeof(RectTransform))));
+            s.hullBar = Add<StatusBar>(Child(hud.transform, "Hull Bar", typeof(RectTransform)), b => b.fill = Add<Image>(Child(b.transform, "Fill", typeof(RectTransform))));
+        });
+        Add<ResourceHud>(hud, r =>
+        {
+            r.crewText = TmpLabel(hud.transform, "Crew");
+            r.missileIcon = Add<Image>(Child(hud.transform, "Missile Icon", typeof(RectTransform)));
+            r.missileText = TmpLabel(hud.transform, "Missiles");
+        });
+    }
+
+    void BuildShipbuilder()
+    {
+        var sb = Root("Shipbuilder", typeof(Shipbuilder), typeof(PrefabFactory));
+        sb.transform.position = new Vector3(0, 0, -500);
+        moduleFactory = sb.GetComponent<PrefabFactory>();
+        foreach (var m in modules.Values) moduleFactory.prefabs.Add(m);
+        var cell = Prefab("Grid Cell", typeof(ShipGridCell));
+        var debug = Child(cell.transform, "Debug", typeof(RectTransform), typeof(Canvas));
+        Label(debug.transform, "Coordinates");
+        var grid = Add<ShipGrid>(Child(sb.transform, "Ship Grid"), g =>
+        {
+            g.cellPrefab = cell.GetComponent<ShipGridCell>();
+            g.horizontalSpacing = 0.866f;
+            g.verticalSpacing = 1f;
+        });
+        var builder = sb.GetComponent<Shipbuilder>();
+        builder.shipGrid = grid;
+        builder.shipLight = Child(sb.transform, "Ship Light", typeof(Light)).GetComponent<Light>();
+    }
+
+    // ---- modules and ships
+
+    GameObject Module<T>(Transform parent, string name, float health, Color color) where T : ShipModule
+    {
+        var go = Child(parent, name, typeof(T), typeof(Health), typeof(SphereCollider), typeof(MeshRenderer));
+        go.layer = ShipLayer;
+        go.GetComponent<T>().moduleName = name;
+        go.GetComponent<Health>().maxHealth = go.GetComponent<Health>().current = health;
+        go.GetComponent<MeshRenderer>().sharedMaterial = Art(color);
+        return go;
+    }
+
+    static void Stats(GameObject module, params (Stat, int)[] values)
+    {
+        foreach (var (stat, value) in values)
+            module.GetComponent<StatModule>().statValues.Add(new ModuleStat { stat = stat, value = value });
+    }
+
+    // Builds one module of a kind under the parent, as its prefab in the Shipbuilder factory is.
+    public GameObject BuildModule(Transform parent, string kind)
+    {
+        GameObject go;
+        switch (kind)
+        {
+            case "Bridge": go = Module<CommandModule>(parent, kind, 150, Color.white); break;
+            case "Reactor":
+                go = Module<ReactorModule>(parent, kind, 80, Color.white);
+                Stats(go, (Stat.ENERGY_RESERVES, 50), (Stat.ENERGY_PRODUCTION_100, 300));
+                break;
+            case "Engine":
+                go = Module<EngineModule>(parent, kind, 80, Color.white);
+                go.GetComponent<EngineModule>().thrustParticles = Particles(go.transform, "Thrust", 0, 20, true);
+                break;
+            case "Armor":
+                go = Module<ArmorModule>(parent, kind, 200, Color.white);
+                go.GetComponent<ArmorModule>().armorRating = 20;
+                break;
+            case "Turret":
+                go = Module<TurretModule>(parent, kind, 80, Color.white);
+                var turret = go.GetComponent<TurretModule>();
+                turret.projectilePrefab = projectilePrefab;
+                turret.projectileSpeed = 100;
+                turret.fireRate = 4;
+                break;
+            case "Missile Bay": go = Module<MissileModule>(parent, kind, 80, Color.white); break;
+            case "Fighter Bay": go = Module<FighterModule>(parent, kind, 100, Color.white); break;
+            default: go = Module<CargoModule>(parent, kind, 80, Color.white); break;
+        }
+        return go;
+    }
+
+    void BuildModulePrefabs()
+    {
+        BuildProjectilePrefab();
+        foreach (var kind in new[] { "Bridge", "Reactor", "Engine", "Armor", "Turret", "Missile Bay", "Fighter Bay", "Cargo" })
+            modules[kind] = BuildModule(prefabs, kind);
+    }
+
+    public Projectile projectilePrefab;
+
+    void BuildProjectilePrefab()
+    {
+        var go = Prefab("Plasma Bolt", typeof(SphereCollider), typeof(MeshRenderer), typeof(SimpleProjectile), typeof(PooledObject), typeof(Owner));
+        Body(go, 0.1f).constraints = RigidbodyConstraints.None;
+        go.GetComponent<SphereCollider>().isTrigger = true;
+        go.GetComponent<SphereCollider>().radius = 0.25f;
+        go.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.white);
+        go.GetComponent<SimpleProjectile>().visual = go.GetComponent<MeshRenderer>();
+        go.GetComponent<PooledObject>().maxPoolSize = 60;
+        projectilePrefab = go.GetComponent<Projectile>();
+        managerPrefabs.Add(go);
+    }
+
+    void BuildEffectPrefabs()
+    {
+        var explosion = Prefab("Module Explosion", typeof(ParticleAutodestruct), typeof(PooledObject));
+        Particles(explosion.transform, "Sparks", 20, 0, false);
+        managerPrefabs.Add(explosion);
+
+        var shatter = Prefab("Module Shatter", typeof(ModuleShatter), typeof(PooledObject));
+        Body(shatter);
+        shatter.GetComponent<ModuleShatter>().deathPrefab = explosion;
+        shatter.GetComponent<ModuleShatter>().breakDelay = 0.1f;
+        managerPrefabs.Add(shatter);
+
+        var destruction = Prefab("Module Destruction", typeof(ModuleDestruction));
+        Body(destruction);
+        destruction.GetComponent<ModuleDestruction>().shatterPrefab = shatter;
+        managerPrefabs.Add(destruction);
+    }
+
+    // A ship prefab (or scene ship) with its modules at the given hex coordinates.
+    public Ship BuildShip(Transform parent, string name, TeamId team, (string kind, int col, int row)[] layout, int crew, int missiles)
+    {
+        var go = Child(parent, name, typeof(Ship), typeof(Owner), typeof(EntityStats), typeof(ShipResources), typeof(ShipAI));
+        go.layer = ShipLayer;
+        Body(go, 1f, 0.5f);
+        var ship = go.GetComponent<Ship>();
+        ship.prefabName = name;
+        ship.moduleContainer = Child(go.transform, "Modules").transform;
+        go.GetComponent<Owner>().teamId = team;
+        go.GetComponent<ShipResources>().startingResources.Add(new ResourceValue(Resource.CREW, crew));
+        go.GetComponent<ShipResources>().startingResources.Add(new ResourceValue(Resource.MISSILES, missiles));
+        foreach (var (kind, col, row) in layout)
+        {
+            var module = BuildModule(ship.moduleContainer, kind).GetComponent<ShipModule>();
+            module.coordinates = new HexCoordinates(col, row);
+            module.transform.localPosition = new Vector3(col * 0.866f, 0, row + (col % 2 != 0 ? 0.5f : 0));
+        }
+        return ship;
+    }
+}

@@ -1,0 +1,45 @@
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+// The screen's stand-in: what a player would read off the screen, as text.
+public static class Status
+{
+    static string F(float v) { return v.ToString("0.##", CultureInfo.InvariantCulture); }
+    static string V(Vector3 v) { return "(" + F(v.x) + ", " + F(v.z) + ")"; }
+
+    public static string Text()
+    {
+        var s = new StringBuilder();
+        s.AppendLine("frame " + Time.frameCount + " time " + F(Time.time) + " scale " + F(Time.timeScale) + " context " + GameManager.Context);
+        var ship = Player.PlayerShip;
+        if (ship != null)
+        {
+            var alive = ship.Modules.Where(m => m.IsAlive).Select(m => m.name);
+            s.AppendLine("player " + V(ship.transform.position) + " heading " + F(ship.transform.eulerAngles.y)
+                + " speed " + F(ship.Rigid.velocity.magnitude) + " energy " + F(ship.Reactor.Energy) + "/" + F(ship.Reactor.MaxEnergy)
+                + " hull " + F(ship.hullIntegrity) + " crew " + ship.Resources.Crew + " missiles " + ship.Resources.Missiles
+                + " scale " + F(ship.Scale));
+            s.AppendLine("  modules " + string.Join(", ", alive));
+        }
+        else s.AppendLine("player none");
+        if (GameWorld.Instance.shipList != null && GameWorld.PlayerCoordinates != null)
+            s.AppendLine("sector " + GameWorld.PlayerCoordinates);
+        foreach (var other in GameWorld.Ships.Where(o => o != null && o != ship))
+            s.AppendLine("ship " + other.name + " " + other.Owner.teamId + " " + V(other.transform.position)
+                + " modules " + other.Modules.Count(m => m.IsAlive));
+        var cam = Player.Instance.cameraController;
+        s.AppendLine("camera " + V(cam.gameCamera.transform.position) + " elevation " + F(cam.Elevation) + (cam.IsMapMode ? " map" : ""));
+        var hud = Object.FindObjectOfType<ShipStats>();
+        var res = Object.FindObjectOfType<ResourceHud>();
+        var fps = Object.FindObjectOfType<DevUtil>();
+        if (hud != null)
+            s.AppendLine("hud energy " + F(hud.energyBar.fill.fillAmount) + " hull " + F(hud.hullBar.fill.fillAmount)
+                + " crew " + res.crewText.text + " missiles " + res.missileText.text + " " + fps.fpsDisplay.text
+                + " tutorial " + F(UIManager.Instance.tutorialScreen.alpha));
+        s.AppendLine("sounds " + string.Join(", ", AudioSource.Played.GroupBy(n => n).Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""))));
+        AudioSource.Played.Clear();
+        return s.ToString();
+    }
+}
