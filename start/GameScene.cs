@@ -68,7 +68,7 @@ public class GameScene
 
     public static Material Art(Color color) { return new Material(color); }
 
-    public static AudioClip Clip(string name, float seconds = 0.5f) { return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false); }
+    public static AudioClip Clip(string name, float seconds = 1f) { return AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false); }
 
     static Rigidbody Body(GameObject go, float mass = 1f, float drag = 0f)
     {
@@ -176,6 +176,7 @@ public class GameScene
         sm.audioPrefab = Prefab("Audio", typeof(AudioSource)).GetComponent<AudioSource>();
         sm.microphone = Child(sm.transform, "Listener", typeof(AudioListener)).GetComponent<AudioListener>();
         sm.micElevation = 20;
+        sm.maxAudioSources = 8;
     }
 
     Player BuildPlayer()

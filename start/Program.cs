@@ -49,6 +49,8 @@ public static class Program
                 default: output.WriteLine("Unknown command: " + line); break;
             }
         }
+        // With no script the game still starts: it runs one second.
+        if (Time.frameCount == 0) Frames(60);
         if (Engine.QuitRequested) output.WriteLine("Quit at frame " + Time.frameCount);
     }
 
