@@ -35,10 +35,10 @@ public class ModuleDestruction : MonoBehaviour
 
         if (timer > shatterDelay)
         {
-            // Modules are moved under each shatter while this loop runs over this transform's
-            // children. Changing parents during foreach can skip children.
-            foreach (Transform child in transform)
+            // Runs from the last child down, since each module leaves this transform for its shatter.
+            for (int i = transform.childCount - 1; i >= 0; i--)
             {
+                var child = transform.GetChild(i);
                 var module = child.GetComponent<ShipModule>();
 
                 if (module != null)

@@ -120,6 +120,12 @@ public class GameScene
         world.defaultSectorPrefab = sectorPrefab.GetComponent<GameSector>();
         startSector = Child(worldGo.transform, "sector_alpha_0_0", typeof(GameSector)).GetComponent<GameSector>();
         startSector.playerStart = new Vector3(0, 0, 0);
+        EnemyShip("Raider", new Vector3(30, 0, 100), new[]
+        {
+            ("Bridge", 0, 0), ("Turret", 0, 1), ("Turret", 1, 0), ("Armor", -1, 0), ("Armor", -1, 1),
+            ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1),
+        });
+        EnemyShip("Scout", new Vector3(-60, 0, 120), new[] { ("Bridge", 0, 0), ("Turret", 0, 1), ("Reactor", 0, -1), ("Engine", 0, -2) });
 
         hullIntegrity = ScriptableObject.CreateInstance<Technology>();
         hullIntegrity.name = hullIntegrity.techId = "HULL_INTEGRITY";
@@ -264,6 +270,7 @@ public class GameScene
         go.GetComponent<T>().moduleName = name;
         go.GetComponent<Health>().maxHealth = go.GetComponent<Health>().current = health;
         go.GetComponent<MeshRenderer>().sharedMaterial = Art(color);
+        go.AddComponent<HullBurn>();
         return go;
     }
 
@@ -303,12 +310,20 @@ public class GameScene
             case "Fighter Bay": go = Module<FighterModule>(parent, kind, 100, Color.white); break;
             default: go = Module<CargoModule>(parent, kind, 80, Color.white); break;
         }
+        if (kind == "Armor" || kind == "Reactor" || kind == "Cargo")
+            Add<Dropper>(go, d =>
+            {
+                d.drops.Add(new DropEntry { drop = powerUpDrop, frequency = 1 });
+                d.drops.Add(new DropEntry { drop = resourceDrop, frequency = 1 });
+                d.drops.Add(new DropEntry { frequency = 1 });
+            });
         return go;
     }
 
     void BuildModulePrefabs()
     {
         BuildProjectilePrefab();
+        BuildDropPrefabs();
         foreach (var kind in new[] { "Bridge", "Reactor", "Engine", "Armor", "Turret", "Missile Bay", "Fighter Bay", "Cargo" })
             modules[kind] = BuildModule(prefabs, kind);
     }
@@ -324,15 +339,51 @@ public class GameScene
         go.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.white);
         go.GetComponent<SimpleProjectile>().visual = go.GetComponent<MeshRenderer>();
         go.GetComponent<PooledObject>().maxPoolSize = 60;
+        go.GetComponent<SimpleProjectile>().impactEffect = Effect("Plasma Impact", 8);
         projectilePrefab = go.GetComponent<Projectile>();
         managerPrefabs.Add(go);
     }
 
+    // A pooled burst of particles that removes itself once they are gone.
+    GameObject Effect(string name, int particles)
+    {
+        var go = Prefab(name, typeof(ParticleAutodestruct), typeof(PooledObject));
+        Body(go, 0.1f);
+        Particles(go.transform, "Sparks", particles, 0, false);
+        managerPrefabs.Add(go);
+        return go;
+    }
+
+    public PowerUpDrop powerUpDrop;
+    public ResourceDrop resourceDrop;
+
+    void BuildDropPrefabs()
+    {
+        var power = Prefab("Overcharge", typeof(ShipPowerUp));
+        Add<ShipPowerUp>(power, p => { p.stat = Stat.PLASMA_DAMAGE; p.amount = 10; p.duration = 10; });
+        powerUpDrop = Add<PowerUpDrop>(Prefab("Power Up Drop", typeof(SphereCollider), typeof(MeshRenderer)), d => d.powerUpPrefab = power.GetComponent<ShipPowerUp>());
+        resourceDrop = Add<ResourceDrop>(Prefab("Resource Drop", typeof(SphereCollider), typeof(MeshRenderer)));
+        foreach (var drop in new Drop[] { powerUpDrop, resourceDrop })
+        {
+            drop.gameObject.layer = DropLayer;
+            drop.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.white);
+            Body(drop.gameObject, 0.5f, 1f);
+        }
+    }
+
     void BuildEffectPrefabs()
     {
-        var explosion = Prefab("Module Explosion", typeof(ParticleAutodestruct), typeof(PooledObject));
-        Particles(explosion.transform, "Sparks", 20, 0, false);
-        managerPrefabs.Add(explosion);
+        var explosion = Effect("Module Explosion", 20);
+        Effect("Hull Collision", 6);
+
+        var burn = Prefab("Hull Burn", typeof(BurnEffect));
+        burn.GetComponent<BurnEffect>().damageEffects.Add(new DamageEffect { minHealth = 0.75f, particleSystem = Particles(burn.transform, "Smoke", 0, 5, true) });
+        burn.GetComponent<BurnEffect>().damageEffects.Add(new DamageEffect { minHealth = 0.4f, particleSystem = Particles(burn.transform, "Fire", 0, 10, true) });
+        managerPrefabs.Add(burn);
+
+        var beam = Prefab("Tractor Beam", typeof(TractorBeam));
+        for (int i = 0; i < 2; i++) beam.GetComponent<TractorBeam>().lines.Add(Add<LineRenderer>(Child(beam.transform, "Line " + i)));
+        managerPrefabs.Add(beam);
 
         var shatter = Prefab("Module Shatter", typeof(ModuleShatter), typeof(PooledObject));
         Body(shatter);
@@ -343,7 +394,18 @@ public class GameScene
         var destruction = Prefab("Module Destruction", typeof(ModuleDestruction));
         Body(destruction);
         destruction.GetComponent<ModuleDestruction>().shatterPrefab = shatter;
+        destruction.GetComponent<ModuleDestruction>().breakPrefab = Effect("Module Break", 12);
         managerPrefabs.Add(destruction);
+    }
+
+    // An enemy ship in the starting sector, and its prefab for loads.
+    Ship EnemyShip(string name, Vector3 position, (string, int, int)[] layout)
+    {
+        managerPrefabs.Add(BuildShip(prefabs, name, TeamId.LEGION, layout, 6, 0).gameObject);
+        var ship = BuildShip(startSector.transform, name, TeamId.LEGION, layout, 6, 0);
+        ship.transform.position = position;
+        ship.transform.rotation = Quaternion.Euler(0, 180, 0);
+        return ship;
     }
 
     // A ship prefab (or scene ship) with its modules at the given hex coordinates.

@@ -27,8 +27,12 @@ public static class Status
         if (GameWorld.Instance.shipList != null && GameWorld.PlayerCoordinates != null)
             s.AppendLine("sector " + GameWorld.PlayerCoordinates);
         foreach (var other in GameWorld.Ships.Where(o => o != null && o != ship))
+        {
+            var screen = Camera.main.WorldToScreenPoint(other.transform.position);
             s.AppendLine("ship " + other.name + " " + other.Owner.teamId + " " + V(other.transform.position)
-                + " modules " + other.Modules.Count(m => m.IsAlive));
+                + " modules " + other.Modules.Count(m => m.IsAlive) + " screen " + F(screen.x) + " " + F(screen.y)
+                + (other.AI.enabled ? " ai" : ""));
+        }
         var cam = Player.Instance.cameraController;
         s.AppendLine("camera " + V(cam.gameCamera.transform.position) + " elevation " + F(cam.Elevation) + (cam.IsMapMode ? " map" : ""));
         var hud = Object.FindObjectOfType<ShipStats>();
