@@ -192,14 +192,14 @@ public class GameScene
         {
             c.zoomRate = 0.5f;
             c.minGameElevation = 20;
-            c.maxGameElevation = 80;
+            c.maxGameElevation = 150;
             c.minMapElevation = 200;
             c.maxMapElevation = 2000;
             c.startMapHeight = 1000;
         });
         var cam = Child(cc.transform, "Game Camera", typeof(Camera));
         cam.tag = "MainCamera";
-        cam.transform.position = new Vector3(0, 80, 0);
+        cam.transform.position = new Vector3(0, 150, 0);
         cam.transform.rotation = Quaternion.Euler(90, 0, 0);
         cc.gameCamera = cam.GetComponent<Camera>();
         var mapCam = Child(cc.transform, "Map Camera", typeof(Camera));
@@ -270,6 +270,8 @@ public class GameScene
         go.GetComponent<T>().moduleName = name;
         go.GetComponent<Health>().maxHealth = go.GetComponent<Health>().current = health;
         go.GetComponent<MeshRenderer>().sharedMaterial = Art(color);
+        // A module's Health answers to its ship's Owner, found above it, not one of its own.
+        UnityEngine.Object.DestroyImmediate(go.GetComponent<Owner>());
         go.AddComponent<HullBurn>();
         return go;
     }
@@ -332,10 +334,11 @@ public class GameScene
 
     void BuildProjectilePrefab()
     {
-        var go = Prefab("Plasma Bolt", typeof(SphereCollider), typeof(MeshRenderer), typeof(SimpleProjectile), typeof(PooledObject), typeof(Owner));
+        var go = Prefab("Plasma Bolt", typeof(BoxCollider), typeof(MeshRenderer), typeof(SimpleProjectile), typeof(PooledObject), typeof(Owner));
         Body(go, 0.1f).constraints = RigidbodyConstraints.None;
-        go.GetComponent<SphereCollider>().isTrigger = true;
-        go.GetComponent<SphereCollider>().radius = 0.25f;
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        // A long bolt: at 100 units a second it moves 2 units a fixed step and must not pass through a module.
+        go.GetComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 2.5f);
         go.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.white);
         go.GetComponent<SimpleProjectile>().visual = go.GetComponent<MeshRenderer>();
         go.GetComponent<PooledObject>().maxPoolSize = 60;

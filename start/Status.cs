@@ -20,7 +20,7 @@ public static class Status
             s.AppendLine("player " + V(ship.transform.position) + " heading " + F(ship.transform.eulerAngles.y)
                 + " speed " + F(ship.Rigid.velocity.magnitude) + " energy " + F(ship.Reactor.Energy) + "/" + F(ship.Reactor.MaxEnergy)
                 + " hull " + F(ship.hullIntegrity) + " crew " + ship.Resources.Crew + " missiles " + ship.Resources.Missiles
-                + " scale " + F(ship.Scale));
+                + " scale " + F(ship.Scale) + " plasma " + ship.Stats.GetStatValue(Stat.PLASMA_DAMAGE));
             s.AppendLine("  modules " + string.Join(", ", alive));
         }
         else s.AppendLine("player none");
@@ -33,6 +33,8 @@ public static class Status
                 + " modules " + other.Modules.Count(m => m.IsAlive) + " screen " + F(screen.x) + " " + F(screen.y)
                 + (other.AI.enabled ? " ai" : ""));
         }
+        var drops = ((Drop[])Object.FindObjectsOfType(typeof(Drop))).Select(d => d.name + " " + V(d.transform.position));
+        s.AppendLine("drops " + string.Join(", ", drops));
         var cam = Player.Instance.cameraController;
         s.AppendLine("camera " + V(cam.gameCamera.transform.position) + " elevation " + F(cam.Elevation) + (cam.IsMapMode ? " map" : ""));
         var hud = Object.FindObjectOfType<ShipStats>();
