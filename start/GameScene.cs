@@ -125,7 +125,20 @@ public class GameScene
             ("Bridge", 0, 0), ("Turret", 0, 1), ("Turret", 1, 0), ("Armor", -1, 0), ("Armor", -1, 1),
             ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1),
         });
-        EnemyShip("Scout", new Vector3(-60, 0, 120), new[] { ("Bridge", 0, 0), ("Turret", 0, 1), ("Reactor", 0, -1), ("Engine", 0, -2) });
+        EnemyShip("Scout", new Vector3(-60, 0, 120), new[] { ("Bridge", 0, 0), ("Turret", 0, 1), ("Missile Bay", 1, 0), ("Reactor", 0, -1), ("Engine", 0, -2) });
+        var carrier = EnemyShip("Carrier", new Vector3(90, 0, 90), new[]
+        {
+            ("Bridge", 0, 0), ("Fighter Bay", 0, 1), ("Armor", -1, 0), ("Armor", 1, 0), ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1),
+        });
+        managerPrefabs.Add(Prefab("Waypoint", typeof(PersistentLocation)));
+        foreach (var (id, position) in new[] { ("A", new Vector3(90, 0, 90)), ("B", new Vector3(150, 0, 30)) })
+        {
+            var waypoint = Child(startSector.transform, "Waypoint " + id, typeof(PersistentLocation)).GetComponent<PersistentLocation>();
+            waypoint.prefabName = "Waypoint";
+            waypoint.persistentId = "Waypoint " + id + "::sector_alpha_0_0::1";
+            waypoint.transform.position = position;
+            carrier.AI.startingWaypoints.Add(waypoint);
+        }
 
         hullIntegrity = ScriptableObject.CreateInstance<Technology>();
         hullIntegrity.name = hullIntegrity.techId = "HULL_INTEGRITY";
@@ -164,7 +177,7 @@ public class GameScene
         {
             (Stat.ARMOR, 5), (Stat.ENERGY_RESERVES, 100), (Stat.ENERGY_PRODUCTION_100, 500),
             (Stat.PLASMA_DAMAGE, 10), (Stat.PLASMA_RANGE, 60), (Stat.MISSILES_RANGE, 150),
-            (Stat.MISSILES_DAMAGE, 40), (Stat.MISSILES_MAX, 4), (Stat.REPAIR_RATE_100, 100),
+            (Stat.MISSILES_DAMAGE, 20), (Stat.MISSILES_MAX, 4), (Stat.REPAIR_RATE_100, 100),
             (Stat.DROP_PICKUP_RANGE, 15),
         })
             tm.defaultStats.Add(new BaseStat { stat = stat, value = value });
@@ -308,8 +321,16 @@ public class GameScene
                 turret.projectileSpeed = 100;
                 turret.fireRate = 4;
                 break;
-            case "Missile Bay": go = Module<MissileModule>(parent, kind, 80, Color.white); break;
-            case "Fighter Bay": go = Module<FighterModule>(parent, kind, 100, Color.white); break;
+            case "Missile Bay":
+                go = Module<MissileModule>(parent, kind, 80, Color.white);
+                go.GetComponent<MissileModule>().missilePrefab = missilePrefab;
+                break;
+            case "Fighter Bay":
+                go = Module<FighterModule>(parent, kind, 100, Color.white);
+                go.GetComponent<FighterModule>().fighterPrefab = fighterPrefab;
+                go.GetComponent<FighterModule>().formationPositions.AddRange(new[]
+                    { new Vector3(-2, 0, -2), new Vector3(2, 0, -2), new Vector3(-4, 0, -4), new Vector3(4, 0, -4) });
+                break;
             default: go = Module<CargoModule>(parent, kind, 80, Color.white); break;
         }
         if (kind == "Armor" || kind == "Reactor" || kind == "Cargo")
@@ -326,6 +347,7 @@ public class GameScene
     {
         BuildProjectilePrefab();
         BuildDropPrefabs();
+        BuildDronePrefabs();
         foreach (var kind in new[] { "Bridge", "Reactor", "Engine", "Armor", "Turret", "Missile Bay", "Fighter Bay", "Cargo" })
             modules[kind] = BuildModule(prefabs, kind);
     }
@@ -343,6 +365,7 @@ public class GameScene
         go.GetComponent<SimpleProjectile>().visual = go.GetComponent<MeshRenderer>();
         go.GetComponent<PooledObject>().maxPoolSize = 60;
         go.GetComponent<SimpleProjectile>().impactEffect = Effect("Plasma Impact", 8);
+        moduleExplosion = Effect("Module Explosion", 20);
         projectilePrefab = go.GetComponent<Projectile>();
         managerPrefabs.Add(go);
     }
@@ -355,6 +378,58 @@ public class GameScene
         Particles(go.transform, "Sparks", particles, 0, false);
         managerPrefabs.Add(go);
         return go;
+    }
+
+    public GameObject missilePrefab, fighterPrefab;
+
+    public static T Pattern<T>(Action<T> init = null) where T : DronePattern
+    {
+        var p = ScriptableObject.CreateInstance<T>();
+        p.name = typeof(T).Name;
+        init?.Invoke(p);
+        return p;
+    }
+
+    // A pooled drone: it flies its patterns in turn, has health and an owner, and is hit by a collider.
+    GameObject Drone(string name, int layer, float speed, float turnRate, float health, params DronePattern[] patterns)
+    {
+        var go = Prefab(name, typeof(Drone), typeof(Health), typeof(SphereCollider), typeof(MeshRenderer), typeof(PooledObject));
+        go.layer = layer;
+        Body(go, 0.2f).constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        go.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.white);
+        go.GetComponent<Health>().maxHealth = go.GetComponent<Health>().current = health;
+        go.GetComponent<PooledObject>().maxPoolSize = 16;
+        var drone = go.GetComponent<Drone>();
+        drone.speed = speed;
+        drone.turnRate = turnRate;
+        drone.patterns.AddRange(patterns);
+        managerPrefabs.Add(go);
+        return go;
+    }
+
+    void BuildDronePrefabs()
+    {
+        var blast = Effect("Missile Blast", 30);
+        Add<AOEBurst>(blast, b => { b.blastRadius = 8; b.damageDelay = 0.05f; b.damageLayers = 1 << ShipLayer; });
+        missilePrefab = Drone("Missile", MissileLayer, 40, 3, 1,
+            Pattern<StraightPattern>(p => p.duration = 0.3f), Pattern<DirectPattern>());
+        missilePrefab.GetComponent<SphereCollider>().isTrigger = true;
+        Add<Missile>(missilePrefab, m => { m.autoTarget = true; m.detonateRange = 2; m.detonatePrefab = blast; });
+
+        fighterPrefab = Drone("Fighter", DroneLayer, 20, 2.5f, 20,
+            Pattern<FormationPattern>(), Pattern<MoveToDistance>(p => p.distance = 30), Pattern<DirectPattern>(),
+            Pattern<TangentPattern>(p => { p.distance = 15; p.orbits = 1; }), Pattern<WeavePattern>(p => { p.amplitude = 0.3f; p.period = 2; }),
+            Pattern<SpinPattern>(), Pattern<OrbitPoint>(p => { p.orbitDistance = 20; p.period = 4; }));
+        Add<FighterRoll>(fighterPrefab, r => { r.visual = Child(fighterPrefab.transform, "Hull").transform; r.rollFactor = 0.2f; });
+        Add<Fighter>(fighterPrefab, f =>
+        {
+            f.projectilePrefab = projectilePrefab;
+            f.attackDamage = 4;
+            f.attackRange = 20;
+            f.projectileSpeed = 60;
+            f.targetLayers = 1 << ShipLayer;
+            f.deathEffect = moduleExplosion;
+        });
     }
 
     public PowerUpDrop powerUpDrop;
@@ -374,9 +449,11 @@ public class GameScene
         }
     }
 
+    GameObject moduleExplosion;
+
     void BuildEffectPrefabs()
     {
-        var explosion = Effect("Module Explosion", 20);
+        var explosion = moduleExplosion;
         Effect("Hull Collision", 6);
 
         var burn = Prefab("Hull Burn", typeof(BurnEffect));
@@ -404,8 +481,8 @@ public class GameScene
     // An enemy ship in the starting sector, and its prefab for loads.
     Ship EnemyShip(string name, Vector3 position, (string, int, int)[] layout)
     {
-        managerPrefabs.Add(BuildShip(prefabs, name, TeamId.LEGION, layout, 6, 0).gameObject);
-        var ship = BuildShip(startSector.transform, name, TeamId.LEGION, layout, 6, 0);
+        managerPrefabs.Add(BuildShip(prefabs, name, TeamId.LEGION, layout, 6, 2).gameObject);
+        var ship = BuildShip(startSector.transform, name, TeamId.LEGION, layout, 6, 2);
         ship.transform.position = position;
         ship.transform.rotation = Quaternion.Euler(0, 180, 0);
         return ship;

@@ -35,6 +35,9 @@ public static class Status
         }
         var drops = ((Drop[])Object.FindObjectsOfType(typeof(Drop))).Select(d => d.name + " " + V(d.transform.position));
         s.AppendLine("drops " + string.Join(", ", drops));
+        var drones = ((Drone[])Object.FindObjectsOfType(typeof(Drone))).Select(d => d.name.Replace("(Clone)", "") + " "
+            + d.GetComponent<Owner>().teamId + " " + V(d.transform.position));
+        s.AppendLine("drones " + string.Join(", ", drones));
         var cam = Player.Instance.cameraController;
         s.AppendLine("camera " + V(cam.gameCamera.transform.position) + " elevation " + F(cam.Elevation) + (cam.IsMapMode ? " map" : ""));
         var hud = Object.FindObjectOfType<ShipStats>();
