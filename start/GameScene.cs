@@ -8,7 +8,7 @@ using UnityEngine.UI;
 // inactive holder, the scene's own objects built inactive and then activated together.
 public class GameScene
 {
-    public const int ShipLayer = 8, ObstacleLayer = 9, DroneLayer = 10, MissileLayer = 11, DropLayer = 12;
+    public const int ShipLayer = 8, ObstacleLayer = 9, DroneLayer = 10, MissileLayer = 11, DropLayer = 12, GridLayer = 13;
 
     readonly List<GameObject> roots = new List<GameObject>();
     readonly Transform prefabs;
@@ -23,6 +23,7 @@ public class GameScene
         LayerMask.SetLayerName(DroneLayer, "Drone");
         LayerMask.SetLayerName(MissileLayer, "Missile");
         LayerMask.SetLayerName(DropLayer, "Drop");
+        LayerMask.SetLayerName(GridLayer, "Grid");
         var holder = new GameObject("Prefabs");
         holder.SetActive(false);
         prefabs = holder.transform;
@@ -156,8 +157,9 @@ public class GameScene
 
         BuildSound();
         var player = BuildPlayer();
-        BuildUI(player);
+        var ui = BuildUI(player);
         BuildShipbuilder();
+        BuildStation(ui);
 
         Root("VisibilityManager", typeof(VisibilityManager));
         Root("GameTaskManager", typeof(GameTaskManager));
@@ -229,12 +231,14 @@ public class GameScene
         return player;
     }
 
-    void BuildUI(Player player)
+    UIManager BuildUI(Player player)
     {
         var ui = Root("UIManager", typeof(RectTransform), typeof(Canvas), typeof(UIManager), typeof(AudioSource)).GetComponent<UIManager>();
         ui.showTutorial = true;
         ui.uiSounds = new Dictionary<UISound, AudioClip>();
-        foreach (UISound sound in Enum.GetValues(typeof(UISound))) ui.uiSounds[sound] = Clip("UI " + sound);
+        // The hover sound has no clip of its own: it plays the MISSING one.
+        foreach (UISound sound in Enum.GetValues(typeof(UISound)))
+            if (sound != UISound.BUTTON_HOVER) ui.uiSounds[sound] = Clip("UI " + sound);
         ui.tutorialScreen = Child(ui.transform, "Tutorial", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
         var edgedar = Child(ui.transform, "Edgedar", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(CanvasFader), typeof(Edgedar));
         ((RectTransform)edgedar.transform).sizeDelta = new Vector2(Camera.ScreenWidth, Camera.ScreenHeight);
@@ -252,6 +256,7 @@ public class GameScene
             r.missileIcon = Add<Image>(Child(hud.transform, "Missile Icon", typeof(RectTransform)));
             r.missileText = TmpLabel(hud.transform, "Missiles");
         });
+        return ui;
     }
 
     void BuildShipbuilder()
@@ -260,7 +265,13 @@ public class GameScene
         sb.transform.position = new Vector3(0, 0, -500);
         moduleFactory = sb.GetComponent<PrefabFactory>();
         foreach (var m in modules.Values) moduleFactory.prefabs.Add(m);
-        var cell = Prefab("Grid Cell", typeof(ShipGridCell));
+        var cell = Prefab("Grid Cell", typeof(ShipGridCell), typeof(SphereCollider));
+        cell.layer = GridLayer;
+        cell.GetComponent<SphereCollider>().radius = 0.58f;
+        foreach (var part in new[] { "Outline", "Glow" })
+            Child(cell.transform, part, typeof(RectTransform), typeof(Image), typeof(UnityEngine.UI.Extensions.LerpTint));
+        cell.GetComponent<ShipGridCell>().outline = cell.transform.GetChild(0).GetComponent<UnityEngine.UI.Extensions.LerpTint>();
+        cell.GetComponent<ShipGridCell>().glow = cell.transform.GetChild(1).GetComponent<UnityEngine.UI.Extensions.LerpTint>();
         var debug = Child(cell.transform, "Debug", typeof(RectTransform), typeof(Canvas));
         Label(debug.transform, "Coordinates");
         var grid = Add<ShipGrid>(Child(sb.transform, "Ship Grid"), g =>
@@ -272,6 +283,72 @@ public class GameScene
         var builder = sb.GetComponent<Shipbuilder>();
         builder.shipGrid = grid;
         builder.shipLight = Child(sb.transform, "Ship Light", typeof(Light)).GetComponent<Light>();
+    }
+
+    // An animator whose SHOW and HIDE clips end in the given events, in real time (the station pauses the game).
+    static Animator Animated(GameObject go, string shown, string hidden)
+    {
+        return Add<Animator>(go, a =>
+        {
+            a.updateMode = AnimatorUpdateMode.UnscaledTime;
+            foreach (var (trigger, message) in new[] { ("SHOW", shown), ("HIDE", hidden) })
+            {
+                var clip = new AnimationClip { name = trigger, length = 0.3f };
+                clip.events.Add(new AnimationEvent { functionName = message });
+                a.clips.Add(clip);
+            }
+        });
+    }
+
+    T Screen<T>(Transform parent, string area) where T : StationScreen
+    {
+        var screen = Child(parent, area, typeof(RectTransform), typeof(T)).GetComponent<T>();
+        screen.gameObject.SetActive(false);
+        screen.areaName = area;
+        Animated(screen.gameObject, "OpenComplete", "CloseComplete");
+        screen.navButton = Child(parent, area + " Button", typeof(RectTransform), typeof(Image), typeof(Button), typeof(UIButton)).GetComponent<Button>();
+        return screen;
+    }
+
+    void BuildStation(UIManager ui)
+    {
+        var station = Child(ui.transform, "Station", typeof(RectTransform), typeof(StationUI)).GetComponent<StationUI>();
+        Animated(station.gameObject, "OnOpenComplete", "OnCloseComplete");
+        station.areaTitle = TmpLabel(station.transform, "Area Title");
+        station.panel = (RectTransform)Child(station.transform, "Panel", typeof(RectTransform)).transform;
+        station.panel.gameObject.SetActive(false);
+        station.command = Screen<CommandScreen>(station.panel, "Command");
+        station.research = Screen<ResearchScreen>(station.panel, "Research");
+        station.shipyard = Screen<ShipyardScreen>(station.panel, "Shipyard");
+        station.defaultArea = station.command;
+        ui.stationScreen = station;
+
+        var shipyard = station.shipyard;
+        var builder = roots.Find(r => r.name == "Shipbuilder").GetComponent<Shipbuilder>();
+        var texture = new RenderTexture(400, 400, 24);
+        var cam = Child(builder.transform, "Shipyard Camera", typeof(Camera));
+        cam.transform.localPosition = new Vector3(0, 16, 0);
+        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        cam.GetComponent<Camera>().targetTexture = texture;
+        cam.GetComponent<Camera>().orthographic = true;
+        cam.GetComponent<Camera>().orthographicSize = 8;
+        var view = Child(shipyard.transform, "Camera Texture", typeof(RectTransform), typeof(RawImage), typeof(CameraTexture));
+        view.transform.position = new Vector3(640, 360, 0);
+        ((RectTransform)view.transform).sizeDelta = new Vector2(400, 400);
+        view.GetComponent<RawImage>().texture = texture;
+        shipyard.cameraTexture = view.GetComponent<CameraTexture>();
+        shipyard.cameraTexture.layerMask = 1 << GridLayer;
+        shipyard.shipGrid = builder.shipGrid;
+        shipyard.normalOutline = new Color(0.3f, 0.3f, 0.3f);
+        shipyard.hoverOutline = Color.white;
+        shipyard.hoverGlow = new Color(0, 0.5f, 1);
+        var entry = Prefab("Module Selection", typeof(RectTransform), typeof(ModuleSelection)).GetComponent<ModuleSelection>();
+        entry.moduleName = TmpLabel(entry.transform, "Name");
+        entry.cost = TmpLabel(entry.transform, "Cost");
+        entry.icon = Add<Image>(Child(entry.transform, "Icon", typeof(RectTransform)));
+        entry.resourceIcon = Add<Image>(Child(entry.transform, "Resource Icon", typeof(RectTransform)));
+        shipyard.moduleSelectionPrefab = entry;
+        shipyard.moduleListContainer = (RectTransform)Child(shipyard.transform, "Module List", typeof(RectTransform)).transform;
     }
 
     // ---- modules and ships

@@ -9,6 +9,15 @@ public static class Status
     static string F(float v) { return v.ToString("0.##", CultureInfo.InvariantCulture); }
     static string V(Vector3 v) { return "(" + F(v.x) + ", " + F(v.z) + ")"; }
 
+    static string Name(Component c) { return c != null ? c.name : "none"; }
+    static string Selected(ShipModule m) { return m != null ? m.name + " " + m.coordinates + " turned " + m.Rotation : "none"; }
+
+    // What the screen shows but the game keeps to itself.
+    static T Private<T>(object o, string field)
+    {
+        return (T)o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+    }
+
     public static string Text()
     {
         var s = new StringBuilder();
@@ -47,6 +56,18 @@ public static class Status
             s.AppendLine("hud energy " + F(hud.energyBar.fill.fillAmount) + " hull " + F(hud.hullBar.fill.fillAmount)
                 + " crew " + res.crewText.text + " missiles " + res.missileText.text + " " + fps.fpsDisplay.text
                 + " tutorial " + F(UIManager.Instance.tutorialScreen.alpha));
+        var station = UIManager.Instance.stationScreen;
+        if (station != null && station.panel.gameObject.activeSelf)
+        {
+            var yard = station.shipyard;
+            s.AppendLine("station " + (station.CurrentArea != null ? station.CurrentArea.areaName : "none") + " title '" + station.areaTitle.text + "'"
+                + " buttons " + string.Join(" ", new StationScreen[] { station.command, station.research, yard }.Select(a => a.areaName + (a.navButton.interactable ? "" : "*")))
+                + " shipyard ship " + (yard.Ship != null ? V(yard.Ship.transform.position) + " scale " + F(yard.Ship.Scale) : "none"));
+            if (yard.gameObject.activeInHierarchy)
+                s.AppendLine("shipyard list " + string.Join(", ", yard.moduleListContainer.GetComponentsInChildren<ModuleSelection>().Select(m => m.moduleName.text))
+                    + " | build " + Name(yard.BuildSelection) + " selected " + Selected(Private<ShipModule>(yard, "_selectedShipModule"))
+                    + " hover " + Name(Private<ShipGridCell>(yard, "_mouseCell")) + " light " + V(Shipbuilder.Instance.shipLight.transform.position));
+        }
         s.AppendLine("sounds " + string.Join(", ", AudioSource.Played.GroupBy(n => n).Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""))));
         AudioSource.Played.Clear();
         return s.ToString();

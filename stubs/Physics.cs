@@ -19,7 +19,9 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public float mass = 1f;
+        float _mass = 1f;
+        // As in the engine, a mass of zero or less is kept just above zero.
+        public float mass { get { return _mass; } set { _mass = Mathf.Max(value, 1e-7f); } }
         public float drag;
         public float angularDrag = 0.05f;
         public bool useGravity = true;

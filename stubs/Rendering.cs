@@ -13,6 +13,8 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public RenderTexture targetTexture;
+        public bool orthographic;
+        public float orthographicSize = 5f;
 
         public static Camera main
         {
@@ -29,16 +31,19 @@ namespace UnityEngine
         public float aspect { get { return (float)pixelWidth / pixelHeight; } }
         float TanHalf { get { return (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
 
+        // Height of the view at a depth: fixed for an orthographic camera, growing for a perspective one.
+        float ViewHeight(float depth) { return orthographic ? 2f * orthographicSize : 2f * depth * TanHalf; }
+
         public Vector3 WorldToViewportPoint(Vector3 world)
         {
             var local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
-            float h = 2f * local.z * TanHalf;
+            float h = ViewHeight(local.z);
             return new Vector3(0.5f + local.x / (h * aspect), 0.5f + local.y / h, local.z);
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 viewport)
         {
-            float h = 2f * viewport.z * TanHalf;
+            float h = ViewHeight(viewport.z);
             var local = new Vector3((viewport.x - 0.5f) * h * aspect, (viewport.y - 0.5f) * h, viewport.z);
             return transform.position + transform.rotation * local;
         }
@@ -57,7 +62,7 @@ namespace UnityEngine
         public Ray ViewportPointToRay(Vector3 viewport)
         {
             var origin = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, nearClipPlane));
-            return new Ray(origin, origin - transform.position);
+            return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
         }
 
         public Ray ScreenPointToRay(Vector3 screen)
