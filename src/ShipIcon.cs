@@ -21,7 +21,7 @@ public class ShipIcon : MapIcon {
             if (ship.Owner.IsEnemy(TeamId.PLAYER)) {
 				visual.GetComponent<Renderer>().material.SetColor("_TintColor", Manager<TeamManager>.Instance.enemyColor);
             } else {
-				visual.GetComponent<Renderer>().material.SetColor("_TintColor", Manager<TeamManager>.Instance.enemyColor);
+				visual.GetComponent<Renderer>().material.SetColor("_TintColor", Manager<TeamManager>.Instance.friendlyColor);
 			}
 		}
 	}

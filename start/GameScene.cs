@@ -102,6 +102,7 @@ public class GameScene
 
     void BuildGame()
     {
+        BuildMapPrefabs();
         BuildModulePrefabs();
         BuildEffectPrefabs();
         playerShipPrefab = BuildShip(prefabs, "Player Ship", TeamId.PLAYER, new[]
@@ -110,6 +111,7 @@ public class GameScene
             ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1), ("Cargo", 0, -2),
         }, 12, 2);
         Add<CargoSystem>(playerShipPrefab.gameObject);
+        playerShipPrefab.mapIcon = null;
         managerPrefabs.Add(playerShipPrefab.gameObject);
 
         var gm = Root("GameManager", typeof(GameManager));
@@ -121,18 +123,19 @@ public class GameScene
         world.defaultSectorPrefab = sectorPrefab.GetComponent<GameSector>();
         startSector = Child(worldGo.transform, "sector_alpha_0_0", typeof(GameSector)).GetComponent<GameSector>();
         startSector.playerStart = new Vector3(0, 0, 0);
-        EnemyShip("Raider", new Vector3(30, 0, 100), new[]
+        EnemyShip("Raider", new Vector3(40, 0, 220), new[]
         {
             ("Bridge", 0, 0), ("Turret", 0, 1), ("Turret", 1, 0), ("Armor", -1, 0), ("Armor", -1, 1),
             ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1),
         });
-        EnemyShip("Scout", new Vector3(-60, 0, 120), new[] { ("Bridge", 0, 0), ("Turret", 0, 1), ("Missile Bay", 1, 0), ("Reactor", 0, -1), ("Engine", 0, -2) });
-        var carrier = EnemyShip("Carrier", new Vector3(90, 0, 90), new[]
+        EnemyShip("Scout", new Vector3(-100, 0, 260), new[] { ("Bridge", 0, 0), ("Turret", 0, 1), ("Missile Bay", 1, 0), ("Reactor", 0, -1), ("Engine", 0, -2) });
+        var carrier = EnemyShip("Carrier", new Vector3(200, 0, 300), new[]
         {
             ("Bridge", 0, 0), ("Fighter Bay", 0, 1), ("Armor", -1, 0), ("Armor", 1, 0), ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1),
         });
+        BuildBodies();
         managerPrefabs.Add(Prefab("Waypoint", typeof(PersistentLocation)));
-        foreach (var (id, position) in new[] { ("A", new Vector3(90, 0, 90)), ("B", new Vector3(150, 0, 30)) })
+        foreach (var (id, position) in new[] { ("A", new Vector3(200, 0, 300)), ("B", new Vector3(300, 0, 200)) })
         {
             var waypoint = Child(startSector.transform, "Waypoint " + id, typeof(PersistentLocation)).GetComponent<PersistentLocation>();
             waypoint.prefabName = "Waypoint";
@@ -154,6 +157,7 @@ public class GameScene
 
         var map = Root("MapManager", typeof(MapManager));
         map.GetComponent<MapManager>().mapContainer = Child(map.transform, "Map Elements").transform;
+        map.GetComponent<MapManager>().playerShipIcon = playerShipIcon;
 
         BuildSound();
         var player = BuildPlayer();
@@ -243,6 +247,8 @@ public class GameScene
         var edgedar = Child(ui.transform, "Edgedar", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(CanvasFader), typeof(Edgedar));
         ((RectTransform)edgedar.transform).sizeDelta = new Vector2(Camera.ScreenWidth, Camera.ScreenHeight);
         ui.edgedar = edgedar.GetComponent<Edgedar>();
+        var reticule = Child(edgedar.transform, "Lock Reticule", typeof(RectTransform), typeof(Image), typeof(LockReticule));
+        reticule.GetComponent<Image>().color = new Color(1, 1, 1, 0);
 
         var hud = Child(ui.transform, "HUD", typeof(RectTransform));
         Add<ShipStats>(hud, s =>
@@ -351,6 +357,98 @@ public class GameScene
         shipyard.moduleListContainer = (RectTransform)Child(shipyard.transform, "Module List", typeof(RectTransform)).transform;
     }
 
+    // ---- the world's bodies and the map
+
+    MapIcon shipIcon, playerShipIcon, planetIcon, starIcon, nexusIcon;
+    EdgedarIcon edgedarIcon;
+
+    T Icon<T>(string name) where T : MapIcon
+    {
+        var go = Prefab(name, typeof(T));
+        var icon = go.GetComponent<T>();
+        icon.visual = Add<MeshRenderer>(Child(go.transform, "Visual"), r => r.sharedMaterial = Art(Color.white));
+        icon.mapScaling = 0.2f;
+        return icon;
+    }
+
+    void BuildMapPrefabs()
+    {
+        shipIcon = Icon<ShipIcon>("Ship Icon");
+        playerShipIcon = Icon<PlayerShipIcon>("Player Ship Icon");
+        planetIcon = Icon<PlanetIcon>("Planet Icon");
+        starIcon = Icon<StarIcon>("Star Icon");
+        nexusIcon = Icon<NexusIcon>("Nexus Icon");
+        ((NexusIcon)nexusIcon).scale = 30;
+        ((NexusIcon)nexusIcon).lineRenderer = Add<LineRenderer>(Child(nexusIcon.transform, "Line"));
+        var icon = Prefab("Edgedar Icon", typeof(RectTransform), typeof(CanvasGroup), typeof(EdgedarIconShip)).GetComponent<EdgedarIconShip>();
+        ((RectTransform)icon.transform).sizeDelta = new Vector2(32, 32);
+        icon.directional = Add<Image>(Child(icon.transform, "Direction", typeof(RectTransform)));
+        icon.icon = Add<Image>(Child(icon.transform, "Icon", typeof(RectTransform)));
+        icon.lockReticule = Add<Image>(Child(icon.transform, "Lock", typeof(RectTransform)));
+        edgedarIcon = icon;
+    }
+
+    // A body of the world: one in the starting sector and its prefab, named alike, for loads.
+    T WorldBody<T>(string name, Vector3 position, float size, Action<T> init) where T : PersistentObject
+    {
+        T made = null;
+        foreach (var parent in new[] { prefabs, startSector.transform })
+        {
+            var go = Child(parent, name, typeof(T));
+            go.layer = ObstacleLayer;
+            var body = go.GetComponent<T>();
+            body.prefabName = name;
+            var visual = Add<MeshRenderer>(Child(go.transform, "Visual"), r => r.sharedMaterial = Art(Color.white)).transform;
+            visual.localScale = new Vector3(size, size, size);
+            Add<SphereCollider>(go, c => c.radius = size / 2);
+            if (body is Planet planet) planet.visual = visual;
+            init(body);
+            if (parent == prefabs) managerPrefabs.Add(go);
+            else { go.transform.position = position; made = body; }
+        }
+        return made;
+    }
+
+    public Star star;
+    public WarpNexus nexus;
+
+    void BuildBodies()
+    {
+        star = WorldBody<Star>("Star", new Vector3(800, 0, 800), 100, s => { s.mapTint = new Color(1, 0.9f, 0.5f); s.mapIcon = starIcon; });
+        WorldBody<TerrestrialPlanet>("Terrestrial Planet", new Vector3(1100, 0, 800), 40, p =>
+        {
+            Planet(p, new Color(0.3f, 0.6f, 1), 120);
+            Add<Orbit>(p.gameObject, o => { o.orbitted = p.transform.parent == prefabs ? null : star; o.distance = 300; o.period = 120; });
+            p.atmosphereRenderer = Add<MeshRenderer>(Child(p.transform, "Atmosphere"), r => r.sharedMaterial = Art(Color.white));
+        });
+        WorldBody<IcePlanet>("Ice Planet", new Vector3(-600, 0, 300), 30, p => Planet(p, Color.white, 200));
+        WorldBody<GasGiantPlanet>("Gas Giant", new Vector3(-900, 0, -900), 150, p => Planet(p, new Color(0.8f, 0.6f, 0.4f), 300));
+        WorldBody<PersistentLocation>("Station", new Vector3(200, 0, -300), 20, s =>
+        {
+            Add<Rigidbody>(s.gameObject, r => { r.mass = 1000; r.useGravity = false; r.constraints = RigidbodyConstraints.FreezePosition | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ; });
+            Add<Station>(s.gameObject, st => st.rotationForce = 0.2f);
+        });
+        var flash = Effect("Warp Flash", 30);
+        var transition = Prefab("Warp Transition", typeof(WarpTransition)).GetComponent<WarpTransition>();
+        transition.warpFlashPrefab = flash;
+        transition.shipScale = new Vector3(0.1f, 0.1f, 0.1f);
+        nexus = WorldBody<WarpNexus>("Warp Nexus", new Vector3(0, 0, -120), 4, n =>
+        {
+            n.destination = new SuperCoordinates("alpha", 1, 0, 0, -120);
+            n.transitionPrefab = transition;
+            n.mapIcon = nexusIcon;
+            n.GetComponent<SphereCollider>().isTrigger = true;
+        });
+    }
+
+    void Planet(Planet planet, Color tint, float rotationPeriod)
+    {
+        planet.mapTint = tint;
+        planet.axis = Vector3.up;
+        planet.rotationPeriod = rotationPeriod;
+        planet.mapIcon = planetIcon;
+    }
+
     // ---- modules and ships
 
     GameObject Module<T>(Transform parent, string name, float health, Color color) where T : ShipModule
@@ -358,6 +456,7 @@ public class GameScene
         var go = Child(parent, name, typeof(T), typeof(Health), typeof(SphereCollider), typeof(MeshRenderer));
         go.layer = ShipLayer;
         go.GetComponent<T>().moduleName = name;
+        go.GetComponent<T>().mass = 0.5f;
         go.GetComponent<Health>().maxHealth = go.GetComponent<Health>().current = health;
         go.GetComponent<MeshRenderer>().sharedMaterial = Art(color);
         // A module's Health answers to its ship's Owner, found above it, not one of its own.
@@ -577,6 +676,8 @@ public class GameScene
         go.GetComponent<Owner>().teamId = team;
         go.GetComponent<ShipResources>().startingResources.Add(new ResourceValue(Resource.CREW, crew));
         go.GetComponent<ShipResources>().startingResources.Add(new ResourceValue(Resource.MISSILES, missiles));
+        ship.mapIcon = shipIcon;
+        Add<EdgedarTarget>(go, e => e.edgedarPrefab = edgedarIcon);
         foreach (var (kind, col, row) in layout)
         {
             var module = BuildModule(ship.moduleContainer, kind).GetComponent<ShipModule>();

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UnityEngine.UI;
 
 // The screen's stand-in: what a player would read off the screen, as text.
 public static class Status
@@ -17,6 +18,8 @@ public static class Status
     {
         return (T)o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
     }
+
+    static string Tint(Color c) { return c.r > c.g ? "red" : c.g > c.r ? "green" : "white"; }
 
     public static string Text()
     {
@@ -47,8 +50,26 @@ public static class Status
         var drones = ((Drone[])Object.FindObjectsOfType(typeof(Drone))).Select(d => d.name.Replace("(Clone)", "") + " "
             + d.GetComponent<Owner>().teamId + " " + V(d.transform.position));
         s.AppendLine("drones " + string.Join(", ", drones));
+        if (GameWorld.PlayerCoordinates != null)
+        {
+            var sector = GameWorld.PlayerSector;
+            var bodies = sector.GetComponentsInChildren<PersistentObject>().Where(p => !(p is Ship) && p.transform.parent == sector.transform);
+            s.AppendLine("bodies " + string.Join(", ", bodies.Select(b => b.name + " " + V(b.transform.position))));
+            s.AppendLine("sectors " + string.Join(" ", GameWorld.Instance.GetComponentsInChildren<GameSector>().Select(g => g.name.Replace("sector_", "") + V(g.transform.position))));
+        }
         var cam = Player.Instance.cameraController;
-        s.AppendLine("camera " + V(cam.gameCamera.transform.position) + " elevation " + F(cam.Elevation) + (cam.IsMapMode ? " map" : ""));
+        var icons = MapManager.Instance.mapContainer.GetComponentsInChildren<MapIcon>();
+        s.AppendLine("camera " + V(cam.gameCamera.transform.position) + " elevation " + F(cam.Elevation) + (cam.IsMapMode ? " map" : "")
+            + " map alpha " + F(cam.mapCanvas.alpha) + " icons " + string.Join(", ", icons.Select(i => i.GetType().Name + "@" + V(i.transform.position) + " x" + F(i.transform.localScale.x)
+                + (i is ShipIcon ? " " + Tint(i.visual.material.GetColor("_TintColor")) : ""))));
+        var edgedar = UIManager.Instance.edgedar;
+        s.AppendLine("edgedar " + (edgedar.Fader.Visible ? "shown" : "hidden") + " " + string.Join(", ", edgedar.GetComponentsInChildren<EdgedarIcon>()
+            .Where(i => i.target != null && i.GetComponent<CanvasGroup>().alpha > 0)
+            .Select(i => i.target.name + " at " + F(i.RectTransform.anchoredPosition.x) + " " + F(i.RectTransform.anchoredPosition.y) + " alpha " + F(i.GetComponent<CanvasGroup>().alpha) + " " + Tint(i.icon.color))));
+        var reticule = edgedar.GetComponentInChildren<LockReticule>();
+        if (reticule != null && reticule.GetComponent<Image>().color.a > 0)
+            s.AppendLine("reticule at " + F(((RectTransform)reticule.transform).anchoredPosition.x) + " " + F(((RectTransform)reticule.transform).anchoredPosition.y)
+                + " size " + F(((RectTransform)reticule.transform).sizeDelta.x) + " alpha " + F(reticule.GetComponent<Image>().color.a));
         var hud = Object.FindObjectOfType<ShipStats>();
         var res = Object.FindObjectOfType<ResourceHud>();
         var fps = Object.FindObjectOfType<DevUtil>();
