@@ -91,6 +91,31 @@ public class GameScene
 
     static TextMeshProUGUI TmpLabel(Transform parent, string name) { return Add<TextMeshProUGUI>(Child(parent, name, typeof(RectTransform))); }
 
+    // ---- the demo scene: the hex grid demo and the background-task load test
+
+    public static GameScene BuildDemo()
+    {
+        var scene = new GameScene();
+        var cam = scene.Root("Main Camera", typeof(Camera));
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(0, 15, 0);
+        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var cell = scene.Prefab("Example Cell", typeof(ExampleCell), typeof(SphereCollider));
+        cell.GetComponent<SphereCollider>().radius = 0.58f;
+        Add<MeshRenderer>(Child(cell.transform, "Hex"), r => r.sharedMaterial = Art(Color.white));
+        cell.GetComponent<ExampleCell>().coordinateText = Label(Child(cell.transform, "Label", typeof(RectTransform), typeof(Canvas)).transform, "Coordinates");
+        Add<ExampleGrid>(scene.Root("Example Grid"), g =>
+        {
+            g.cellPrefab = cell.GetComponent<ExampleCell>();
+            g.horizontalSpacing = 0.866f;
+            g.hoverColor = new Color(1, 0.5f, 0);
+        });
+        scene.Root("GameTaskManager", typeof(GameTaskManager));
+        Add<LumpyTaskMaker>(scene.Root("Lumpy Task Maker"), m => m.tasks = 2);
+        Engine.Activate(scene.roots.ToArray());
+        return scene;
+    }
+
     // ---- the game scene
 
     public GameWorld world;
@@ -127,6 +152,11 @@ public class GameScene
         {
             ("Bridge", 0, 0), ("Turret", 0, 1), ("Turret", 1, 0), ("Armor", -1, 0), ("Armor", -1, 1),
             ("Reactor", 0, -1), ("Engine", -1, -1), ("Engine", 1, -1),
+        }, ship =>
+        {
+            ship.AI.visualizeVectors = true;
+            ship.AI.avoidVis = Child(ship.transform, "Avoid Vector", typeof(LineRenderer), typeof(VectorVisualizer)).GetComponent<VectorVisualizer>();
+            ship.AI.interceptVis = Child(ship.transform, "Intercept Vector", typeof(LineRenderer), typeof(VectorVisualizer)).GetComponent<VectorVisualizer>();
         });
         EnemyShip("Scout", new Vector3(-100, 0, 260), new[] { ("Bridge", 0, 0), ("Turret", 0, 1), ("Missile Bay", 1, 0), ("Reactor", 0, -1), ("Engine", 0, -2) });
         var carrier = EnemyShip("Carrier", new Vector3(200, 0, 300), new[]
@@ -244,6 +274,7 @@ public class GameScene
         foreach (UISound sound in Enum.GetValues(typeof(UISound)))
             if (sound != UISound.BUTTON_HOVER) ui.uiSounds[sound] = Clip("UI " + sound);
         ui.tutorialScreen = Child(ui.transform, "Tutorial", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        Add<Teletype>(Label(ui.tutorialScreen.transform, "Tutorial Text").gameObject, t => t.caretColor = new Color(0, 1, 0));
         var edgedar = Child(ui.transform, "Edgedar", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(CanvasFader), typeof(Edgedar));
         ((RectTransform)edgedar.transform).sizeDelta = new Vector2(Camera.ScreenWidth, Camera.ScreenHeight);
         ui.edgedar = edgedar.GetComponent<Edgedar>();
@@ -414,15 +445,29 @@ public class GameScene
 
     void BuildBodies()
     {
-        star = WorldBody<Star>("Star", new Vector3(800, 0, 800), 100, s => { s.mapTint = new Color(1, 0.9f, 0.5f); s.mapIcon = starIcon; });
+        star = WorldBody<Star>("Star", new Vector3(800, 0, 800), 100, s =>
+        {
+            s.mapTint = new Color(1, 0.9f, 0.5f);
+            s.mapIcon = starIcon;
+            Add<FlareLight>(s.gameObject, f => f.sourceLight = Add<Light>(s.gameObject, l => l.intensity = 2));
+            Add<ProFlare>(s.gameObject);
+            Add<Rotate>(s.gameObject, r => r.period = 60);
+        });
         WorldBody<TerrestrialPlanet>("Terrestrial Planet", new Vector3(1100, 0, 800), 40, p =>
         {
             Planet(p, new Color(0.3f, 0.6f, 1), 120);
             Add<Orbit>(p.gameObject, o => { o.orbitted = p.transform.parent == prefabs ? null : star; o.distance = 300; o.period = 120; });
             p.atmosphereRenderer = Add<MeshRenderer>(Child(p.transform, "Atmosphere"), r => r.sharedMaterial = Art(Color.white));
         });
-        WorldBody<IcePlanet>("Ice Planet", new Vector3(-600, 0, 300), 30, p => Planet(p, Color.white, 200));
-        WorldBody<GasGiantPlanet>("Gas Giant", new Vector3(-900, 0, -900), 150, p => Planet(p, new Color(0.8f, 0.6f, 0.4f), 300));
+        var giant = WorldBody<GasGiantPlanet>("Gas Giant", new Vector3(-900, 0, -900), 150, p => Planet(p, new Color(0.8f, 0.6f, 0.4f), 300));
+        // The ice moon has a rigidbody, so its orbit is flown with forces rather than placed.
+        WorldBody<IcePlanet>("Ice Planet", new Vector3(-500, 0, -900), 30, p =>
+        {
+            Planet(p, Color.white, 200);
+            Body(p.gameObject, 100f).constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotation;
+            Add<Orbit>(p.gameObject, o => { o.orbitted = p.transform.parent == prefabs ? null : giant; o.distance = 400; o.period = 200; });
+        });
+        BuildAsteroidField();
         WorldBody<PersistentLocation>("Station", new Vector3(200, 0, -300), 20, s =>
         {
             Add<Rigidbody>(s.gameObject, r => { r.mass = 1000; r.useGravity = false; r.constraints = RigidbodyConstraints.FreezePosition | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ; });
@@ -439,6 +484,30 @@ public class GameScene
             n.mapIcon = nexusIcon;
             n.GetComponent<SphereCollider>().isTrigger = true;
         });
+    }
+
+    void BuildAsteroidField()
+    {
+        var rock = Prefab("Asteroid", typeof(MeshRenderer), typeof(ParallaxRandomizer), typeof(Rotate));
+        rock.GetComponent<MeshRenderer>().sharedMaterial = Art(Color.white);
+        Body(rock, 10f);
+        Add<ParallaxRandomizer>(rock, r => { r.minSize = 1; r.maxSize = 4; });
+        Add<Rotate>(rock, r => { r.period = 30; r.randomAxis = true; r.startRandom = true; });
+        WorldBody<ParallaxVolume>("Asteroid Field", new Vector3(-300, 0, -200), 1, v =>
+        {
+            v.maxRange = 400;
+            // A region of props, not a body to run into.
+            UnityEngine.Object.DestroyImmediate(v.GetComponent<Collider>());
+            foreach (var (region, near, far, count) in new[] { ("near", -5f, -20f, 20), ("medium", -30f, -60f, 30), ("far", -80f, -150f, 40) })
+            {
+                var r = new ParallaxRegion { near = near, far = far, maxElements = count, width = 300, height = 300 };
+                r.container = Child(v.transform, region).transform;
+                r.selections = new List<PrefabSelection> { new PrefabSelection { prefab = rock, weight = 1 } };
+                if (region == "near") v.near = r; else if (region == "medium") v.medium = r; else v.far = r;
+            }
+        });
+        var dust = Prefab("Dust", typeof(TrailRenderer), typeof(SpaceDust), typeof(ParallaxRandomizer));
+        Add<ParallaxEnvironment>(Root("Space Dust"), e => { e.prefab = dust; e.maxElements = 30; e.width = 200; e.height = 200; e.near = -1; e.far = -10; e.density = 0.8f; });
     }
 
     void Planet(Planet planet, Color tint, float rotationPeriod)
@@ -496,6 +565,8 @@ public class GameScene
                 turret.projectilePrefab = projectilePrefab;
                 turret.projectileSpeed = 100;
                 turret.fireRate = 4;
+                turret.fireSound = Add<GameSound>(Child(go.transform, "Fire Sound", typeof(AudioSource)), g =>
+                    g.variants.AddRange(new[] { Clip("Turret Fire A"), Clip("Turret Fire B"), Clip("Turret Fire C") }));
                 break;
             case "Missile Bay":
                 go = Module<MissileModule>(parent, kind, 80, Color.white);
@@ -587,6 +658,8 @@ public class GameScene
     {
         var blast = Effect("Missile Blast", 30);
         Add<AOEBurst>(blast, b => { b.blastRadius = 8; b.damageDelay = 0.05f; b.damageLayers = 1 << ShipLayer; });
+        Add<Light>(blast, l => l.intensity = 3);
+        Add<LightFader>(blast, f => { f.duration = 0.5f; f.curve = AnimationCurve.Linear(0, 1, 1, 0); });
         missilePrefab = Drone("Missile", MissileLayer, 40, 3, 1,
             Pattern<StraightPattern>(p => p.duration = 0.3f), Pattern<DirectPattern>());
         missilePrefab.GetComponent<SphereCollider>().isTrigger = true;
@@ -655,10 +728,13 @@ public class GameScene
     }
 
     // An enemy ship in the starting sector, and its prefab for loads.
-    Ship EnemyShip(string name, Vector3 position, (string, int, int)[] layout)
+    Ship EnemyShip(string name, Vector3 position, (string, int, int)[] layout, Action<Ship> extra = null)
     {
-        managerPrefabs.Add(BuildShip(prefabs, name, TeamId.LEGION, layout, 6, 2).gameObject);
+        var prefab = BuildShip(prefabs, name, TeamId.LEGION, layout, 6, 2);
+        extra?.Invoke(prefab);
+        managerPrefabs.Add(prefab.gameObject);
         var ship = BuildShip(startSector.transform, name, TeamId.LEGION, layout, 6, 2);
+        extra?.Invoke(ship);
         ship.transform.position = position;
         ship.transform.rotation = Quaternion.Euler(0, 180, 0);
         return ship;

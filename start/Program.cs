@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 // The host's part: builds the named scene, runs 60 frames a second on the stand-in's loop, reads
 // script commands from standard input and prints a text status in place of the screen.
@@ -12,12 +13,13 @@ public static class Program
     public static int Main(string[] args)
     {
         var sceneName = args.Length > 0 ? args[0] : "game";
-        if (sceneName != "game")
+        if (sceneName == "game") GameScene.Build();
+        else if (sceneName == "demo") GameScene.BuildDemo();
+        else
         {
             Console.Error.WriteLine("Unknown scene '" + sceneName + "'");
             return 2;
         }
-        GameScene.Build();
         Run(Console.In, Console.Out);
         return 0;
     }
@@ -45,7 +47,7 @@ public static class Program
                 case "frames": Frames(int.Parse(args[0])); break;
                 case "wait": Frames((int)Math.Round(float.Parse(args[0]) * 60)); break;
                 case "call": Call(args[0], args[1], args.Count > 2 ? int.Parse(args[2]) : 0); break;
-                case "status": output.Write(Status.Text()); break;
+                case "status": output.Write(Object.FindObjectOfType<ExampleGrid>() != null ? Status.Demo() : Status.Text()); break;
                 default: output.WriteLine("Unknown command: " + line); break;
             }
         }

@@ -21,6 +21,15 @@ public static class Status
 
     static string Tint(Color c) { return c.r > c.g ? "red" : c.g > c.r ? "green" : "white"; }
 
+    // The demo's screen: the tinted cells, the pointer's cell and the background tasks.
+    public static string Demo()
+    {
+        var grid = Object.FindObjectOfType<ExampleGrid>();
+        var tinted = grid.AllCells.Where(c => c.Color != grid.normalColor).Select(c => c.Coordinates.axialX + "," + c.Coordinates.axialY);
+        return "frame " + Time.frameCount + " cells " + grid.AllCells.Count + " tinted " + string.Join(" ", tinted) + "\n"
+            + "tasks " + GameTaskManager.Instance.taskCount + " lumpy " + Object.FindObjectsOfType(typeof(LumpyTask)).Length + "\n";
+    }
+
     public static string Text()
     {
         var s = new StringBuilder();

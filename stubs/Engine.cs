@@ -19,8 +19,7 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
-        // Runs before Update each frame: the host's pointer events (OnMouseEnter and the like).
-        public static event Action BeforeUpdate;
+        static Collider mouseOver, mousePressed;
 
         // Wipes the world: every object, time, input and the quit flag, so a new scene starts clean.
         public static void Reset()
@@ -34,7 +33,7 @@ namespace UnityEngine
             pendingDestroy.Clear();
             fixedAccumulator = 0;
             QuitRequested = false;
-            BeforeUpdate = null;
+            mouseOver = mousePressed = null;
             Time.Reset();
             Input.Reset();
             Physics.Reset();
@@ -72,7 +71,7 @@ namespace UnityEngine
             }
             Time.deltaTime = frameDelta;
             RunStarts();
-            BeforeUpdate?.Invoke();
+            MouseEvents();
             Each("Update");
             ResumeCoroutines(false);
             foreach (var t in tickers.ToArray())
@@ -81,6 +80,30 @@ namespace UnityEngine
             ResumeCoroutines(true);
             FlushDestroyed();
             Input.EndFrame();
+        }
+
+        // OnMouseEnter, OnMouseExit, OnMouseDown and OnMouseUp go to the collider under the pointer.
+        static void MouseEvents()
+        {
+            Collider hit = null;
+            var cam = Camera.main;
+            if (cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var info)) hit = info.collider;
+            if (hit != mouseOver)
+            {
+                if (mouseOver != null) mouseOver.SendMessage("OnMouseExit");
+                mouseOver = hit;
+                if (hit != null) hit.SendMessage("OnMouseEnter");
+            }
+            if (hit != null && Input.GetMouseButtonDown(0))
+            {
+                mousePressed = hit;
+                hit.SendMessage("OnMouseDown");
+            }
+            if (mousePressed != null && !Input.GetMouseButton(0))
+            {
+                mousePressed.SendMessage("OnMouseUp");
+                mousePressed = null;
+            }
         }
 
         static void Each(string message)

@@ -23,6 +23,10 @@ static class Sim
 
     public static Ship Started() { return Started(out _); }
 
+    // The scene's raiders stop counting the player as an enemy, so a long run measures the player
+    // alone (they would otherwise close in and shoot from about ten seconds on).
+    public static void Truce() { TeamManager.SetDisposition(TeamId.PLAYER, TeamId.LEGION, 0); }
+
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++) Engine.Frame();

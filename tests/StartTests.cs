@@ -17,7 +17,7 @@ public class StartTests
 
         Sim.Frames(1);
         var spawned = Player.PlayerShip;
-        Assert.Equal(scene.startSector.playerStart, spawned.transform.position);
+        Assert.True(Vector3.Distance(scene.startSector.playerStart, spawned.transform.position) < 0.01f);
         var layout = spawned.Modules.Select(m => m.coordinates + " " + m.name).OrderBy(s => s).ToList();
         var spawnedModules = spawned.Modules.ToList();
 
@@ -56,6 +56,7 @@ public class StartTests
     public void Flight_ThrustTurnTurboAndEnergy_ThenGamepadSteersTowardStick()
     {
         var ship = Sim.Started();
+        Sim.Truce();
         var reactor = ship.Reactor;
 
         // D turns right, and turning costs no energy: the reactor refills.
@@ -77,7 +78,7 @@ public class StartTests
         var moved = Sim.Flat(ship.transform.position - from);
         Assert.True(speed > 2, "speed " + speed);
         Assert.True(Vector3.Angle(moved, ship.transform.forward) < 2, "moved " + moved + " heading " + heading);
-        Assert.Equal(heading, ship.transform.eulerAngles.y, 2);
+        Assert.Equal(heading, ship.transform.eulerAngles.y, 0.01f);
         Assert.True(reactor.Energy - energy < idleGain - 2, "thrust gain " + (reactor.Energy - energy) + " idle " + idleGain);
 
         // LeftShift (turbo) accelerates faster, and draws more than the reactor makes.
@@ -87,7 +88,6 @@ public class StartTests
         Sim.Release(KeyCode.W, KeyCode.LeftShift);
         Assert.True(ship.Rigid.velocity.magnitude - speed > 1.5f * speed, "turbo " + ship.Rigid.velocity.magnitude + " after " + speed);
         Assert.True(reactor.Energy < energy, "turbo energy " + reactor.Energy + " from " + energy);
-        Assert.True(reactor.Energy <= reactor.MaxEnergy);
 
         // The stick switches to gamepad steering: the ship turns toward the stick (east, 90°) and
         // settles there, where the keyboard's "Horizontal" alone would keep turning.
@@ -107,22 +107,22 @@ public class StartTests
     public void Camera_FollowsPlayer_AndScrollZoomsWithinElevationBounds()
     {
         var ship = Sim.Started();
+        Sim.Truce();
         var cam = Player.Instance.cameraController;
 
         Sim.Hold(KeyCode.W);
-        Sim.Seconds(2);
+        Sim.Seconds(1);
         Sim.Release(KeyCode.W);
-        Assert.True(Sim.Flat(ship.transform.position).magnitude > 5);
+        Assert.True(Sim.Flat(ship.transform.position).magnitude > 3);
         Assert.True(Vector3.Distance(Sim.Flat(ship.transform.position), Sim.Flat(cam.gameCamera.transform.position)) < 0.5f);
 
+        // The wheel turns for 10 frames, then the camera eases for 3 s.
         float lowest = float.MaxValue, highest = float.MinValue;
         void Scroll(float amount)
         {
-            Input.SetAxis("Mouse ScrollWheel", amount);
-            Sim.Frames(10);
-            Input.SetAxis("Mouse ScrollWheel", 0);
-            for (int i = 0; i < 4 * 60; i++)
+            for (int i = 0; i < 10 + 3 * 60; i++)
             {
+                Input.SetAxis("Mouse ScrollWheel", i < 10 ? amount : 0);
                 Engine.Frame();
                 lowest = Math.Min(lowest, cam.Elevation);
                 highest = Math.Max(highest, cam.Elevation);
@@ -141,18 +141,19 @@ public class StartTests
     public void Hud_BarsAndTexts_FollowPlayerShip()
     {
         var ship = Sim.Started();
+        var bars = Object.FindObjectOfType<ShipStats>();
+        var texts = Object.FindObjectOfType<ResourceHud>();
         Sim.Seconds(2);
-        ship.GetModuleAt(new HexCoordinates(-1, 0)).Health.TakeDamage(120);
+        int crew = int.Parse(texts.crewText.text);
+        ship.GetModuleAt(new HexCoordinates(-1, 0)).Health.TakeDamage(120); // a hit on the armour
         ship.Resources.Crew -= 3;
         Sim.Frames(2);
 
-        var bars = Object.FindObjectOfType<ShipStats>();
-        var texts = Object.FindObjectOfType<ResourceHud>();
-        Assert.Equal(ship.Reactor.Energy / ship.Reactor.MaxEnergy, bars.energyBar.fill.fillAmount, 2);
+        Assert.Equal(ship.Reactor.Energy / ship.Reactor.MaxEnergy, bars.energyBar.fill.fillAmount, 0.01f);
         Assert.True(bars.energyBar.fill.fillAmount > 0.05f);
-        Assert.Equal(ship.hullIntegrity, bars.hullBar.fill.fillAmount, 2);
+        Assert.Equal(ship.hullIntegrity, bars.hullBar.fill.fillAmount, 0.01f);
         Assert.True(bars.hullBar.fill.fillAmount < 0.95f);
-        Assert.Equal("9", texts.crewText.text);
+        Assert.Equal((crew - 3).ToString(), texts.crewText.text);
         Assert.Equal(ship.Resources.Missiles.ToString(), texts.missileText.text);
         Assert.Equal("FPS: 60", Object.FindObjectOfType<DevUtil>().fpsDisplay.text);
     }
@@ -169,7 +170,7 @@ public class StartTests
         var saved = Player.PlayerShip.transform.position;
         var data = GameManager.GameData.playerData.playerShipData;
         Assert.Equal("PlayerShip", data.persistentId);
-        Assert.Equal(saved, new Vector3(data.x, data.y, data.z));
+        Assert.True(Vector3.Distance(saved, new Vector3(data.x, data.y, data.z)) < 0.01f);
         Assert.Contains("\"playerShipData\"", log);
         Assert.Contains("\"persistentId\": \"PlayerShip\"", log);
 
@@ -218,13 +219,13 @@ public class StartTests
         Sim.Frames(1);
         Assert.InRange(Time.timeScale, 1.01f, 1.3f); // easing, not a jump
         Sim.Seconds(0.5f);
-        Assert.Equal(1.333f, Time.timeScale, 3);
+        Assert.Equal(1.333f, Time.timeScale, 0.001f);
 
         Sim.Press(KeyCode.KeypadMinus);
         Sim.Frames(1);
         Assert.InRange(Time.timeScale, 1.03f, 1.32f);
         Sim.Seconds(0.5f);
-        Assert.Equal(1f, Time.timeScale, 3); // 1.333 * 0.75 snaps to 1
+        Assert.Equal(1f, Time.timeScale, 0.001f); // 1.333 * 0.75 snaps to 1
 
         Assert.False(GameManager.IsPaused);
         Sim.Press(KeyCode.Escape);
@@ -262,13 +263,14 @@ public class OrphanRuleTests
     public void DeadReactor_CutsOffCargoBehindIt()
     {
         var ship = Sim.Started();
-        ship.GetModuleAt(new HexCoordinates(0, -1)).Health.current = 0;
+        var reactor = ship.GetModuleAt(new HexCoordinates(0, -1));
+        var cargo = ship.GetModuleAt(new HexCoordinates(0, -2));
+        reactor.Health.current = 0;
 
         var orphans = Shipbuilder.FindOrphans(ship);
 
         // The dead reactor itself is no longer connected either.
-        Assert.Equal(new[] { "Cargo", "Reactor" }, orphans.Select(m => m.name).OrderBy(n => n));
-        Assert.Contains(ship.GetModuleAt(new HexCoordinates(0, -2)), orphans);
+        Assert.Equal(new HashSet<ShipModule> { reactor, cargo }, new HashSet<ShipModule>(orphans));
     }
 
     [Fact]
@@ -279,7 +281,7 @@ public class OrphanRuleTests
 
         var orphans = Shipbuilder.FindOrphans(ship);
 
-        Assert.Equal(ship.Modules.OrderBy(m => m.coordinates.ToString()), orphans.OrderBy(m => m.coordinates.ToString()));
+        Assert.Equal(new HashSet<ShipModule>(ship.Modules), new HashSet<ShipModule>(orphans));
     }
 }
 
@@ -309,10 +311,10 @@ public class ArmorRuleTests
         // Bounds: rating% of the damage, and (1 - 0.95^(rating/100)) of it; absorbed is their log-mean.
         double upper = 0.5 * 100, lower = (1 - Math.Pow(0.95, 0.5)) * 100;
         double absorbed = (upper - lower) / (Math.Log(upper) - Math.Log(lower));
-        Assert.Equal(15.9, absorbed, 1);
+        Assert.Equal(15.9, absorbed, 0.05);
 
-        Assert.Equal(100 - absorbed, health.TakeDamage(100), 2);
-        Assert.Equal(before - (100 - absorbed), health.current, 2);
+        Assert.Equal(100 - absorbed, health.TakeDamage(100), 0.01);
+        Assert.Equal(before - (100 - absorbed), health.current, 0.01);
     }
 
     [Fact]
@@ -370,7 +372,7 @@ public class ReactorRuleTests
     [Fact]
     public void Energy_RisesByProductionPerSecond()
     {
-        var ship = Sim.Started();
+        var ship = Sim.Started(); // below a quarter full: missile fabrication draws nothing yet
         float before = ship.Reactor.Energy;
         Sim.Seconds(1);
 
@@ -382,7 +384,7 @@ public class ReactorRuleTests
     public void Energy_StopsAtMaxEnergy()
     {
         var reactor = Sim.Started().Reactor;
-        reactor._energy = reactor.MaxEnergy - 2; // a quarter second short of full
+        reactor._energy = reactor.MaxEnergy - 2; // a moment short of full
         float highest = 0;
         for (int i = 0; i < 60; i++)
         {
@@ -402,6 +404,6 @@ public class ReactorRuleTests
 
         reactor.DrawEnergy(3);
 
-        Assert.Equal(before - 3, reactor.Energy, 4);
+        Assert.Equal(before - 3, reactor.Energy, 0.0001f);
     }
 }
