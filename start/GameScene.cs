@@ -483,6 +483,7 @@ public class GameScene
             n.transitionPrefab = transition;
             n.mapIcon = nexusIcon;
             n.GetComponent<SphereCollider>().isTrigger = true;
+            Add<Rotate>(n.gameObject, r => { r.rotated = n.transform.GetChild(0); r.period = 10; });
         });
     }
 
