@@ -113,6 +113,7 @@ public class ShipyardScreen : StationScreen {
 				Shipbuilder.ReturnModuleInstance(orphan);
 			}
 			Ship.RefreshBuild();
+			Ship.RefreshTotalHealth();
 		}
 
         // Rotation keys work only in debug builds.

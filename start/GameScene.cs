@@ -744,7 +744,8 @@ public class GameScene
     // A ship prefab (or scene ship) with its modules at the given hex coordinates.
     public Ship BuildShip(Transform parent, string name, TeamId team, (string kind, int col, int row)[] layout, int crew, int missiles)
     {
-        var go = Child(parent, name, typeof(Ship), typeof(Owner), typeof(EntityStats), typeof(ShipResources), typeof(ShipAI));
+        // The stats come first: they are layered in their Start, before the ship's Start builds on them.
+        var go = Child(parent, name, typeof(Owner), typeof(EntityStats), typeof(Ship), typeof(ShipResources), typeof(ShipAI));
         go.layer = ShipLayer;
         Body(go, 1f, 0.5f);
         var ship = go.GetComponent<Ship>();
