@@ -109,7 +109,6 @@ namespace UnityEngine
             Engine.ActiveChanged(this, was);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -242,11 +241,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines)
-                if (co.owner == this) co.done = true;
-        }
     }
 
     public class ScriptableObject : Object

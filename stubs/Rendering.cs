@@ -188,7 +188,6 @@ namespace UnityEngine
     {
         Vector3[] positions = new Vector3[2];
 
-        public int positionCount { get { return positions.Length; } }
         public Vector3 GetPosition(int index) { return positions[index]; }
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
         public void SetPositions(Vector3[] values) { positions = (Vector3[])values.Clone(); }
@@ -272,12 +271,10 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public RenderMode renderMode;
     }
 
     public class CanvasGroup : Behaviour
