@@ -80,13 +80,13 @@ public class Teletype : MonoBehaviour
         }
 
         string CARET = string.Empty;
-        if (charPos + 1 < _content.Length)
+        if (charPos < _content.Length)
         {
             CARET = "<color=#" + ColorUtility.ToHtmlStringRGBA(caretColor) + ">" + _content.Substring(charPos, 1) + "</color>";
         }
 
         string REST = string.Empty;
-        if (charPos + 2 < _content.Length)
+        if (charPos + 1 < _content.Length)
         {
             REST = "<color=#00000001>" + _content.Substring(charPos + 1) + "</color>";
         }
