@@ -42,7 +42,7 @@ public class ShipAI : MonoBehaviour, IPersistentComponent {
     public float fleeDamageRatio = 0.15f; // At this damage ratio, ship flees
     public float fleeSafeDistance = 200; // Ship must be beyond this distance to be considered "fled" and repair
 
-    private Vector3 start;
+    [System.NonSerialized] public Vector3 start;
 
     private List<string> waypoints;
     private PersistentObject currentWaypoint;

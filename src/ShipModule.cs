@@ -148,7 +148,7 @@ public class FighterModule : ShipModule
     fighters.Add (fighter);
 
     // Determine if wave is over
-    if (fighterCounter >= MaxFighters) {
+    if (fighterCounter + 1 >= MaxFighters) {
       waveLaunching = false;
       launchTarget = null;
       fighterCounter = 0;
