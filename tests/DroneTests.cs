@@ -9,13 +9,11 @@ using Object = UnityEngine.Object;
 // The jobs of issue "Missiles, fighters and drones, enemy AI", played on the start's game scene.
 public class DroneTests
 {
-    static Ship Enemy(string name) { return GameWorld.Ships.Single(s => s.name == name); }
-
     // An enemy moved to a place at rest, facing -Z (toward the player's start); parked ones also lose
     // their AI, and with it their engines.
     static Ship Move(string name, Vector3 at, bool park = false)
     {
-        var ship = Enemy(name);
+        var ship = Sim.Enemy(name);
         ship.AI.enabled = !park;
         ship.Engines.ThrustImpulse = ship.Engines.TurnImpulse = 0;
         ship.Rigid.velocity = ship.Rigid.angularVelocity = Vector3.zero;
@@ -143,16 +141,16 @@ public class DroneTests
     public void EnemyAi_StateGoesThroughF6F7_ThenFarFromHomeItFliesToItsNextWaypointAndStepsOn()
     {
         Sim.Started();
-        Enemy("Carrier").AI.aggression = 2.5f;
+        Sim.Enemy("Carrier").AI.aggression = 2.5f;
         Sim.Press(KeyCode.F6);
         var saved = (AIData)GameManager.GameData.GetSectorData("sector_alpha_0_0").persistents
             .Single(p => p.name == "Carrier").componentData.Single(c => c.componentType == "ShipAI").data;
         Assert.Equal(new[] { "Waypoint A::sector_alpha_0_0::1", "Waypoint B::sector_alpha_0_0::1" }, saved.waypoints);
         Assert.Equal(2.5f, saved.aggression);
 
-        Enemy("Carrier").AI.aggression = 1;
+        Sim.Enemy("Carrier").AI.aggression = 1;
         Sim.Press(KeyCode.F7);
-        var carrier = Enemy("Carrier"); // rebuilt from the save
+        var carrier = Sim.Enemy("Carrier"); // rebuilt from the save
         Assert.Equal(2.5f, carrier.AI.aggression);
         Assert.Equal(saved.waypoints, ((AIData)carrier.AI.GetSaveData()).waypoints);
 
@@ -313,7 +311,7 @@ public class DroneTests
     public void AttackCommand_ScoresMeanProximityToHomeAndShip_TimesAggression(float shipX, float targetX, float aggression, float value)
     {
         var player = Sim.Started();
-        var home = Enemy("Scout").AI.HomePosition;
+        var home = Sim.Enemy("Scout").AI.HomePosition;
         var ai = Park("Scout", home + new Vector3(shipX, 0, 0)).AI;
         ai.aggression = aggression;
         player.transform.position = home + new Vector3(targetX, 0, 0);
@@ -326,7 +324,7 @@ public class DroneTests
     {
         Sim.Started();
         var raider = Park("Raider", new Vector3(-300, 0, 0));
-        var ai = Enemy("Scout").AI;
+        var ai = Sim.Enemy("Scout").AI;
         Move("Scout", ai.HomePosition + new Vector3(200, 0, 0)); // far from home
         ai.homebias = 2;
         Object.Destroy(raider.gameObject);

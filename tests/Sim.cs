@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 // The host's part for tests: a fresh game scene, frames, keys and captured log lines.
@@ -56,6 +57,8 @@ static class Sim
         finally { Console.SetOut(previous); }
         return captured.ToString();
     }
+
+    public static Ship Enemy(string name) { return GameWorld.Ships.First(s => s != null && s.name.StartsWith(name)); }
 
     public static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0, v.z); }
 }

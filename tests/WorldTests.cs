@@ -10,8 +10,6 @@ using Object = UnityEngine.Object;
 // The jobs of issue "World: sector streaming, warp, map and edgedar", played on the game scene the start builds.
 public class WorldTests
 {
-    static Ship Enemy(string name) { return GameWorld.Ships.First(s => s != null && s.name.StartsWith(name)); }
-
     // The started scene with the enemies' AI off and their engines and drift stopped, so nothing moves on its own.
     static Ship StillStart()
     {
@@ -113,7 +111,7 @@ public class WorldTests
         });
 
         // An icon whose object is gone fades out over two seconds.
-        var raiderIcon = icons.OfType<ShipIcon>().Single(i => i.Persistent == Enemy("Raider"));
+        var raiderIcon = icons.OfType<ShipIcon>().Single(i => i.Persistent == Sim.Enemy("Raider"));
         Object.Destroy(raiderIcon.Persistent.gameObject);
         Sim.Seconds(1);
         Assert.Equal(0.5f, raiderIcon.visual.material.GetColor("_TintColor").a, 0.05f);
@@ -132,7 +130,7 @@ public class WorldTests
     public void ShipIcon_TakesEnemyOrFriendlyColourByDisposition(TeamId team, bool friendly)
     {
         Sim.Started();
-        var raider = Enemy("Raider");
+        var raider = Sim.Enemy("Raider");
         var icon = MapManager.Instance.mapContainer.GetComponentsInChildren<ShipIcon>().Single(i => i.Persistent == raider);
 
         raider.Owner.teamId = team;
@@ -149,7 +147,7 @@ public class WorldTests
         Sim.Seconds(1);
         foreach (var name in new[] { "Raider", "Scout", "Carrier" })
         {
-            var target = Enemy(name);
+            var target = Sim.Enemy(name);
             var icon = target.EdgedarTarget.Icon;
             var to = target.transform.position - ship.transform.position;
             Assert.True(icon.offscreen && icon.Visible, name);
@@ -160,7 +158,7 @@ public class WorldTests
         }
 
         // On screen, or within 10 units past its edge: no icon.
-        Ship scout = Enemy("Scout"), carrier = Enemy("Carrier");
+        Ship scout = Sim.Enemy("Scout"), carrier = Sim.Enemy("Carrier");
         scout.transform.position = new Vector3(-20, 0, 30);
         carrier.transform.position = new Vector3(0, 0, 92);
         Sim.Seconds(1);
