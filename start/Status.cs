@@ -9,6 +9,8 @@ public static class Status
 {
     static string F(float v) { return v.ToString("0.##", CultureInfo.InvariantCulture); }
     static string V(Vector3 v) { return "(" + F(v.x) + ", " + F(v.z) + ")"; }
+    static string P(Vector2 p) { return F(p.x) + " " + F(p.y); }
+    static RectTransform Rect(Component c) { return (RectTransform)c.transform; }
 
     static string Name(Component c) { return c != null ? c.name : "none"; }
     static string Selected(ShipModule m) { return m != null ? m.name + " " + m.coordinates + " turned " + m.Rotation : "none"; }
@@ -74,11 +76,10 @@ public static class Status
         var edgedar = UIManager.Instance.edgedar;
         s.AppendLine("edgedar " + (edgedar.Fader.Visible ? "shown" : "hidden") + " " + string.Join(", ", edgedar.GetComponentsInChildren<EdgedarIcon>()
             .Where(i => i.target != null && i.GetComponent<CanvasGroup>().alpha > 0)
-            .Select(i => i.target.name + " at " + F(i.RectTransform.anchoredPosition.x) + " " + F(i.RectTransform.anchoredPosition.y) + " alpha " + F(i.GetComponent<CanvasGroup>().alpha) + " " + Tint(i.icon.color))));
+            .Select(i => i.target.name + " at " + P(Rect(i).anchoredPosition) + " alpha " + F(i.GetComponent<CanvasGroup>().alpha) + " " + Tint(i.icon.color))));
         var reticule = edgedar.GetComponentInChildren<LockReticule>();
         if (reticule != null && reticule.GetComponent<Image>().color.a > 0)
-            s.AppendLine("reticule at " + F(((RectTransform)reticule.transform).anchoredPosition.x) + " " + F(((RectTransform)reticule.transform).anchoredPosition.y)
-                + " size " + F(((RectTransform)reticule.transform).sizeDelta.x) + " alpha " + F(reticule.GetComponent<Image>().color.a));
+            s.AppendLine("reticule at " + P(Rect(reticule).anchoredPosition) + " size " + F(Rect(reticule).sizeDelta.x) + " alpha " + F(reticule.GetComponent<Image>().color.a));
         var hud = Object.FindObjectOfType<ShipStats>();
         var res = Object.FindObjectOfType<ResourceHud>();
         var fps = Object.FindObjectOfType<DevUtil>();
