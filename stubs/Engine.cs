@@ -199,9 +199,10 @@ namespace UnityEngine
             }
         }
 
-        static void CollectActive(GameObject go, List<GameObject> into)
+        // The object and its descendants that are active themselves; the root is taken as it is.
+        static void CollectActive(GameObject go, List<GameObject> into, bool root = false)
         {
-            if (!go._activeSelf || go.destroyed) return;
+            if (!go._activeSelf && !root || go.destroyed) return;
             into.Add(go);
             foreach (var child in go.transform.children) CollectActive(child._go, into);
         }
@@ -234,7 +235,7 @@ namespace UnityEngine
         static void Deactivate(GameObject go)
         {
             var all = new List<GameObject>();
-            CollectActive(go, all);
+            CollectActive(go, all, true);
             foreach (var o in all)
                 foreach (var c in o.components.ToArray())
                     if (c is Behaviour b && b.enableCalled)
