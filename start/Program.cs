@@ -42,10 +42,10 @@ public static class Program
                     Frames(1);
                     foreach (var k in args) Input.SetKey(Key(k), false);
                     break;
-                case "axis": Input.SetAxis(args[0], float.Parse(args[1])); break;
-                case "mouse": Input.mousePosition = new Vector3(float.Parse(args[0]), float.Parse(args[1]), 0); break;
+                case "axis": Input.SetAxis(args[0], Number(args[1])); break;
+                case "mouse": Input.mousePosition = new Vector3(Number(args[0]), Number(args[1]), 0); break;
                 case "frames": Frames(int.Parse(args[0])); break;
-                case "wait": Frames((int)Math.Round(float.Parse(args[0]) * 60)); break;
+                case "wait": Frames((int)Math.Round(Number(args[0]) * 60)); break;
                 case "call": Call(args[0], args[1], args.Count > 2 ? int.Parse(args[2]) : 0); break;
                 case "status": output.Write(Object.FindObjectOfType<ExampleGrid>() != null ? Status.Demo() : Status.Text()); break;
                 default: output.WriteLine("Unknown command: " + line); break;
@@ -60,6 +60,8 @@ public static class Program
     {
         for (int i = 0; i < n && !Engine.QuitRequested; i++) Engine.Frame();
     }
+
+    static float Number(string text) { return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture); }
 
     static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 

@@ -24,8 +24,11 @@ namespace UnityEngine
         // Wipes the world: every object, time, input and the quit flag, so a new scene starts clean.
         public static void Reset()
         {
-            foreach (var go in gameObjects.ToArray()) go.destroyed = true;
-            foreach (var b in behaviours) b.destroyed = true;
+            foreach (var go in gameObjects.ToArray())
+            {
+                go.destroyed = true;
+                foreach (var c in go.components) c.destroyed = true;
+            }
             gameObjects.Clear();
             behaviours.Clear();
             tickers.Clear();
