@@ -25,18 +25,18 @@ public class Drone : MonoBehaviour, IPoolableComponent {
 			return _leader;
 		}
 		set {
-			// Refuses self-leadership, and refuses a new leader when the existing chain above is
-			// longer than 20, which suggests a loop.
+			// Refuses self-leadership, and refuses a new leader whose chain leads back to this drone
+			// or, with it, is longer than 20, which suggests a loop.
 			if (value == this) {
 				Debug.LogError("Drone cannot lead itself");
 				return;
 			}
 			var loop = 0;
-			Drone l = _leader;
+			Drone l = value;
 			while (l != null) {
 				l = l.Leader;
 				loop++;
-				if (loop > 20) {
+				if (loop > 20 || l == this) {
 					Debug.LogWarning("Proable circlular leader reference, aborting");
 					return;
 				}
@@ -144,7 +144,10 @@ public class Drone : MonoBehaviour, IPoolableComponent {
 			patternIndex = 0;
 		}
 		// Each run uses a copy of the asset, so the asset's state is never changed and drones do
-		// not share state.
+		// not share state. The finished copy is destroyed.
+		if (current != null) {
+			Destroy(current);
+		}
 		current = (DronePattern)Instantiate(patterns[patternIndex]);
 		current.Init(this);
 		patternIndex++;

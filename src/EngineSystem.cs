@@ -99,7 +99,7 @@ public class EngineSystem : ShipSystem<EngineModule> {
 		// When stored energy can't cover the draw, thrust drops to what that energy buys, and all
 		// of it is drawn.
 		if(Ship.Reactor.Energy < eDraw){
-			impulse = Ship.Reactor.Energy / E_PER_THRUST;
+			impulse *= Ship.Reactor.Energy / eDraw;
 			eDraw = Ship.Reactor.Energy;
 		}
 		// This is a fraction of max thrust and is 0 with no engines.

@@ -87,6 +87,7 @@ public class Fighter : MonoBehaviour, IPoolableComponent {
 				var health = hit.collider.GetComponent<Health>();
 				if (health != null && Owner.IsEnemy(health.Owner)) {
 					Fire();
+					break;
 				}
 			}
 		} else {

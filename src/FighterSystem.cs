@@ -24,16 +24,19 @@ public class FighterSystem : ShipSystem<FighterModule> {
   public bool LaunchWave( Ship target ) {
 
     if ( this.WavesReady > 0 ) {
-      // Round-robin across modules, but the chosen module is not checked for its own readiness.
-      if ( this.moduleIndex >= this.modules.Count ) {
-        this.moduleIndex = 0;
+      // Round-robin across modules, passing over those whose wave isn't ready.
+      for ( int i = 0; i < this.modules.Count; i++ ) {
+        if ( this.moduleIndex >= this.modules.Count ) {
+          this.moduleIndex = 0;
+        }
+
+        FighterModule module = this.modules[moduleIndex];
+        this.moduleIndex++;
+        if ( module.WaveReady ) {
+          module.LaunchWave( target );
+          return true;
+        }
       }
-
-      FighterModule module = this.modules[moduleIndex];
-      module.LaunchWave( target );
-
-      this.moduleIndex++;
-      return true;
     }
     return false;
   }

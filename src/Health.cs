@@ -54,10 +54,10 @@ public class Health : MonoBehaviour, IPoolableComponent
             return current > 0;
         }
 
-        // Any assignment, true or false, sets health to zero without raising OnKilled.
+        // True restores full health; false sets health to zero without raising OnKilled.
         set
         {
-            current = 0;
+            current = value ? maxHealth : 0;
         }
     }
 
@@ -97,7 +97,7 @@ public class Health : MonoBehaviour, IPoolableComponent
 
     /// <summary>
     /// Returns the damage actually applied after armour, capped at current health. Die fires on
-    /// every hit that leaves health at or below zero, including hits on an already dead target.
+    /// the hit that takes health to zero, not again on hits on an already dead target.
     /// </summary>
     public float TakeDamage(float amount)
     {
@@ -109,7 +109,7 @@ public class Health : MonoBehaviour, IPoolableComponent
         }
         current -= amount;
 
-        if(current <= 0)
+        if(amount > 0 && current <= 0)
         {
             Die();
         }
@@ -145,7 +145,7 @@ public class Health : MonoBehaviour, IPoolableComponent
     /// </summary>
     private float ArmorProtection(float damage, int armorRating)
     {
-        if(armorRating < 1)
+        if(armorRating < 1 || damage <= 0)
         {
             return 0;
         }
@@ -161,7 +161,7 @@ public class Health : MonoBehaviour, IPoolableComponent
         float assumedThreshold = (1 - Mathf.Pow(0.95f, bonus)) * damage;
 
         // A rating of exactly 100 makes both bounds' logs related so the result stays defined;
-        // zero damage makes both logs negative infinity and the result is NaN.
+        // zero damage returns above, since both logs would be negative infinity.
         float actualThreshold = (upperThreshold - assumedThreshold) / (Mathf.Log(upperThreshold) - Mathf.Log(assumedThreshold));
 
         if(actualThreshold > damage * 0.99f)

@@ -128,7 +128,7 @@ public class WeightedSelector<TKey> : IDictionary<TKey, int>
 
     public bool Remove(KeyValuePair<TKey, int> item)
     {
-        return Remove(item.Key);
+        return Contains(item) && Remove(item.Key);
     }
 
     /// <summary>

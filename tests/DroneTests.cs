@@ -277,7 +277,7 @@ public class DroneTests
     static Drone NewFighter() { return PrefabManager.GetInstance("Fighter").GetComponent<Drone>(); }
 
     [Fact]
-    public void DroneLeader_RefusesItself()
+    public void DroneLeader_RefusesItself_AndALeaderWhoseChainLeadsBackToIt()
     {
         Sim.Started();
         var drone = NewFighter();
@@ -286,22 +286,75 @@ public class DroneTests
 
         Assert.Null(drone.Leader);
         Assert.Contains("Drone cannot lead itself", log);
+
+        var follower = NewFighter();
+        follower.Leader = drone;
+        log = Sim.Log(() => drone.Leader = follower);
+        Assert.Null(drone.Leader);
+        Assert.Contains("circlular leader reference", log);
+        Assert.Same(drone, follower.Head);
     }
 
     [Theory]
     [InlineData(20, true)]
     [InlineData(21, false)]
-    public void DroneLeader_RefusedWhenChainAboveIsLongerThan20(int chain, bool accepted)
+    public void DroneLeader_RefusedWhenChainAboveWouldBeLongerThan20(int chain, bool accepted)
     {
         Sim.Started();
-        var drones = Enumerable.Range(0, chain + 1).Select(_ => NewFighter()).ToList();
-        for (int i = chain - 1; i >= 0; i--) drones[i].Leader = drones[i + 1]; // drones[0] under a chain of `chain`
+        var drones = Enumerable.Range(0, chain).Select(_ => NewFighter()).ToList();
+        for (int i = chain - 2; i >= 0; i--) drones[i].Leader = drones[i + 1]; // drones[0] heads a chain of `chain`
         var other = NewFighter();
 
-        var log = Sim.Log(() => drones[0].Leader = other);
+        var log = Sim.Log(() => other.Leader = drones[0]);
 
-        Assert.Same(accepted ? other : drones[1], drones[0].Leader);
+        Assert.Same(accepted ? drones[0] : null, other.Leader);
         Assert.Equal(!accepted, log.Contains("circlular leader reference"));
+    }
+
+    // A fighter facing the player's ship down its line of modules: one shot however many it sees.
+    [Fact]
+    public void Fighter_FiresOneShotAtATime_ThoughItsRayCrossesSeveralEnemyModules()
+    {
+        var player = Sim.Started();
+        CombatTests.Calm();
+        var fighter = PrefabManager.GetInstance("Fighter").GetComponent<Fighter>();
+        fighter.Owner.teamId = TeamId.LEGION;
+        fighter.fireRate = 1000;
+        int shots = 0;
+        for (int i = 0; i < 3; i++)
+        {
+            fighter.transform.position = player.Position + new Vector3(0, 0, 15);
+            fighter.transform.rotation = Quaternion.Euler(0, 180, 0);
+            var before = CombatTests.All<Projectile>().Length;
+            Engine.Frame();
+            shots = Math.Max(shots, CombatTests.All<Projectile>().Length - before);
+        }
+
+        Assert.Equal(1, shots);
+    }
+
+    // Two bays on the carrier, sent at a friend so nobody is shot: the round robin passes over the
+    // bay whose wave is still out, to the one that is ready.
+    [Fact]
+    public void FighterWave_GoesToTheReadyBay()
+    {
+        Sim.Started();
+        var friend = Park("Raider", new Vector3(-300, 0, 0)); Park("Scout", new Vector3(-300, 0, 100));
+        var carrier = Park("Carrier", new Vector3(0, 0, 120));
+        Shipbuilder.BuildModule(carrier, "Fighter Bay", new HexCoordinates(0, 2));
+        carrier.RefreshBuild();
+        Assert.True(carrier.Fighters.LaunchWave(friend));
+        Sim.Seconds(2.5f);
+        var firstWave = Fighters();
+        Assert.True(carrier.Fighters.LaunchWave(friend));
+        Sim.Seconds(2.5f);
+        foreach (var f in Fighters().Except(firstWave)) f.Health.Kill();
+        Sim.Seconds(0.5f);
+        Assert.Equal(1, carrier.Fighters.WavesReady);
+
+        Assert.True(carrier.Fighters.LaunchWave(friend));
+        Sim.Seconds(1);
+        Assert.Equal(0, carrier.Fighters.WavesReady);
     }
 
     [Theory]
