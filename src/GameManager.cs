@@ -38,13 +38,9 @@ public class GameManager : Manager<GameManager>, ISaveable<GameData>{
 	public static bool IsPaused { get {
 			return _paused;
 		} set {
-			// The time scale is only captured on a real change to paused, so a repeated pause does
-			// not store the already-slowed scale.
+			// Pausing keeps unpausedTimeScale, the scale that time eases back to, so a pause while
+			// time is still slowed or easing back does not store a partly slowed scale.
 			if(_paused != value) {
-				if (value) {
-					// Pausing, save current time scale
-					unpausedTimeScale = Time.timeScale;
-				}
 				_paused = value;
 			}
 		} }

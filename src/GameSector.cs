@@ -29,6 +29,7 @@ public class GameSector : MonoBehaviour, ISaveable<SectorData> {
 
 		// The name is set first because SectorId and the coordinates derive from it.
 		gameObject.name = data.sectorId;
+		_center = null;
 
 		ClearSector();
 

@@ -95,8 +95,8 @@ public class GameTaskManager : Manager<GameTaskManager>
     static float currentFrameStart;
 
     /// <summary>
-    /// The frame budget stopwatch restarts on the first physics step of each rendered frame; on a
-    /// frame with no FixedUpdate it keeps counting from the previous reset.
+    /// The frame budget stopwatch restarts on the first physics step of each rendered frame, or in
+    /// Update on a frame with no physics step.
     /// </summary>
     void FixedUpdate()
     {
@@ -114,6 +114,7 @@ public class GameTaskManager : Manager<GameTaskManager>
     /// </summary>
     void Update()
     {
+        FixedUpdate();
         StartCoroutine(EndOfFrame());
     }
 

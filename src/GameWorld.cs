@@ -279,7 +279,7 @@ public class GameWorld : Manager<GameWorld>
 
     /// <summary>
     /// Keeps the 3x3 block of sectors around the center active. While any scene load is pending
-    /// this returns without doing anything, and it runs again only when the sector id next changes.
+    /// this returns without doing anything, and it runs again when the last pending load is in.
     /// </summary>
     void ActivateRelevantSectors(SuperCoordinates center)
     {
@@ -436,6 +436,14 @@ public class GameWorld : Manager<GameWorld>
             else
             {
                 Debug.LogWarning("Scene did not have GameSector");
+                pendingSectorLoads.Remove(scene.name);
+                SceneManager.UnloadSceneAsync(scene);
+            }
+
+            // The neighbourhood asked for while loads were pending is activated once the last is in
+            if (pendingSectorLoads.Count == 0 && _playerCoordinates != null)
+            {
+                ActivateRelevantSectors(_playerCoordinates);
             }
         }
         else

@@ -106,6 +106,7 @@ public class ObjectPool
             {
                 PooledObject po = pooledObjects[i];
                 pooledObjects.Remove(po); // Remove from our reference
+                GameObject.Destroy(po.gameObject);
                 --numUnused;
                 if (numUnused < 1)
                     break;

@@ -34,14 +34,14 @@ public class ParallaxVolume : PersistentObject {
 	}
 
 	/// <summary>
-	/// With no inner radius, density falls from 1 at the centre to 0 at maxRange. With an inner
-	/// radius, it peaks halfway between innerRadius and maxRange. For example, inner 40 and max 100
-	/// peak at 70 and are zero outside the 40 to 100 band.
+	/// With no inner radius, density falls from peakDensity at the centre to 0 at maxRange. With an
+	/// inner radius, it peaks halfway between innerRadius and maxRange. For example, inner 40 and max
+	/// 100 peak at 70 and are zero outside the 40 to 100 band.
 	/// </summary>
 	protected virtual float GetLocalDensity(Vector3 pos) {
 		var dist = Vector3.Distance(Position, pos);
 		if (innerRadius <= 0) {
-			return Mathf.Pow(Mathf.Clamp(1f - dist/maxRange, 0f, 1f), falloff);	
+			return peakDensity * Mathf.Pow(Mathf.Clamp(1f - dist/maxRange, 0f, 1f), falloff);	
 		} 
 
 		var peakDist = (maxRange + innerRadius)/2;
@@ -50,7 +50,7 @@ public class ParallaxVolume : PersistentObject {
 		if (dist2 > fullMax / 2f) {
 			return 0f;
 		}
-		return Mathf.Pow(Mathf.Clamp(1f - dist2/(fullMax/2f), 0f, 1f), falloff);
+		return peakDensity * Mathf.Pow(Mathf.Clamp(1f - dist2/(fullMax/2f), 0f, 1f), falloff);
 	}
 
 	void InitVolume(ParallaxRegion volume) {

@@ -181,9 +181,7 @@ public abstract class PersistentObject : MonoBehaviour, ISaveable<PersistentData
         // Position
         var worldPos = new Vector3(data.x, data.y, data.z);
         transform.localPosition = worldPos;
-        // Rotation is saved as local but restored as world, so the two match only while the parent
-        // has no rotation.
-        transform.rotation = data.rotation;
+        transform.localRotation = data.rotation;
 
         // Components
         foreach (ComponentData cd in data.componentData)

@@ -44,8 +44,8 @@ public abstract class Planet : PersistentObject {
 			atmosphereRenderer.material.SetVector(sunp, star.Position);
 		}
 		if (rotationPeriod > 0f) {
-			// Rotates per frame, not per second, so the speed depends on frame rate.
-			visual.Rotate(axis.normalized / rotationPeriod);
+			// One full turn a rotation period, in seconds.
+			visual.Rotate(axis.normalized * (360f / rotationPeriod * Time.deltaTime));
 		}
 	}
 

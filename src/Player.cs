@@ -28,6 +28,8 @@ public class Player : Manager<Player>, ISaveable<PlayerData>
         Instance._playerShip.AI.enabled = false;
         Instance._playerShip.transform.parent = Instance.transform;
         Instance._playerRigid = Instance._playerShip.GetComponent<Rigidbody> ();
+      } else {
+        Instance._playerRigid = null;
       }
     }
   }
@@ -81,10 +83,12 @@ public class Player : Manager<Player>, ISaveable<PlayerData>
 
   public void LoadFromData (PlayerData data)
   {
-    // Assumes playerShipData is set. GetSaveData leaves it empty when there was no player ship.
-    PersistentObject playerObject = GameWorld.LoadPersistent (data.playerShipData);
-    Ship playerShip = playerObject.GetComponent<Ship> ();
-    PlayerShip = playerShip;  
+    // GetSaveData leaves playerShipData empty when there was no player ship: none is loaded.
+    if (data.playerShipData != null) {
+      PersistentObject playerObject = GameWorld.LoadPersistent (data.playerShipData);
+      Ship playerShip = playerObject.GetComponent<Ship> ();
+      PlayerShip = playerShip;  
+    }
     GameWorld.PlayerCoordinates = data.playerCoordinates;
   }
 

@@ -11,9 +11,8 @@ public class PowerUpDrop : Drop {
     private void Update()
     {
         timer += Time.deltaTime;
-        // Once the timer passes destroyAfter this branch runs every frame, adding another
-        // SmoothRemove each time.
-        if(timer >= destroyAfter)
+        // The collider is off once the fade is added, so it is added once.
+        if(timer >= destroyAfter && Collider.enabled)
         {
             Collider.enabled = false;
             var fade = gameObject.AddComponent<SmoothRemove>();

@@ -127,8 +127,8 @@ public class SmoothRemove : MonoBehaviour
     }
 
     /// <summary>
-    /// Null checks on the arrays cover a call before Start has run; the light, flare and scale are
-    /// restored from their stored defaults either way.
+    /// Null checks on the arrays cover a call before Start has run, when the light, flare and scale
+    /// were neither stored nor changed.
     /// </summary>
     public void Reset()
     {
@@ -146,7 +146,10 @@ public class SmoothRemove : MonoBehaviour
             }
         }
 
-        transform.localScale = normalScale;
+        if (particleSystems != null)
+        {
+            transform.localScale = normalScale;
+        }
 
         if (trailRenderers != null)
         {

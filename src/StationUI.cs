@@ -120,10 +120,13 @@ public class StationUI : MonoBehaviour
             CurrentArea = null;
         }
 
-        Player.PlayerShip.Scale = playerShipScale;
-        Player.PlayerShip.transform.position = playerLastPosition.transform.position;
-        Player.PlayerShip.transform.rotation = playerLastPosition.transform.rotation;
-        Player.PlayerShip.Rigid.constraints = playerLastPosition.GetComponent<Rigidbody>().constraints;
+        if (Player.PlayerShip != null && playerLastPosition != null)
+        {
+            Player.PlayerShip.Scale = playerShipScale;
+            Player.PlayerShip.transform.position = playerLastPosition.transform.position;
+            Player.PlayerShip.transform.rotation = playerLastPosition.transform.rotation;
+            Player.PlayerShip.Rigid.constraints = playerLastPosition.GetComponent<Rigidbody>().constraints;
+        }
         
         GameManager.Context = GameManager.GameContext.IN_GAME;
         

@@ -292,5 +292,10 @@ public class CombatRuleTests
         Assert.Equal(damage, ship.Turrets.Damage);
         Sim.Seconds(1);
         Assert.Null(ship.GetComponentInChildren<ShipPowerUp>());
+
+        // One left lying fades out once, when its time is up.
+        var lying = (PowerUpDrop)Object.Instantiate(scene.powerUpDrop, new Vector3(0, 0, -100), Quaternion.identity);
+        Sim.Seconds(lying.destroyAfter + 0.2f);
+        Assert.Single(lying.GetComponents<SmoothRemove>());
     }
 }

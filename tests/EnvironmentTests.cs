@@ -68,9 +68,9 @@ public class EnvironmentTests
         Assert.Equal(live.Count, live.Select(r => r.localScale.x).Distinct().Count());
         Assert.All(live, r => Assert.InRange(r.localScale.x, 1f, 4f));
 
-        // The planet hands the star's position to its atmosphere and turns 1/120° a frame; the station spins up.
+        // The planet hands the star's position to its atmosphere and turns once in its 120 s period; the station spins up.
         Assert.Equal(star.GetComponent<Star>().Position, planet.atmosphereRenderer.material.GetVector(Shader.PropertyToID("_SunPos")));
-        Assert.Equal(1f, Mathf.DeltaAngle(planetYaw, planet.visual.localEulerAngles.y), 0.05f);
+        Assert.Equal(6f, Mathf.DeltaAngle(planetYaw, planet.visual.localEulerAngles.y), 0.05f);
         Assert.InRange(Body(scene, "Station").GetComponent<Rigidbody>().angularVelocity.y, 0.19f, 0.21f);
 
         // Props shown by density around the camera; the dust shows its first 80%.
@@ -139,6 +139,12 @@ public class EnvironmentTests
         Assert.All(drop.GetComponents<Collider>(), c => Assert.False(c.enabled));
         Sim.Seconds(1.1f);
         Assert.True(drop == null);
+
+        // One added and disabled in the frame, before its Start, leaves the scale as it was.
+        var rock = (ResourceDrop)Object.Instantiate(scene.resourceDrop, far, Quaternion.identity);
+        rock.gameObject.AddComponent<SmoothRemove>();
+        rock.gameObject.SetActive(false);
+        Assert.Equal(Vector3.one, rock.transform.localScale);
 
         // A turret's fire sound plays the variant it chose, then chooses again.
         var sound = ((TurretModule)ship.GetModuleAt(new HexCoordinates(0, 1))).fireSound;
@@ -295,9 +301,12 @@ public class EnvironmentTests
     [InlineData(40f, 1f, 85f, 0.5f)]
     [InlineData(40f, 1f, 20f, 0f)]     // in the hole
     [InlineData(40f, 1f, 110f, 0f)]
-    public void ParallaxDensity_WithAndWithoutInnerRadius(float inner, float falloff, float distance, float expected)
+    [InlineData(0f, 1f, 50f, 0.25f, 0.5f)] // the peak density scales it
+    [InlineData(40f, 1f, 70f, 0.5f, 0.5f)]
+    public void ParallaxDensity_WithAndWithoutInnerRadius(float inner, float falloff, float distance, float expected, float peak = 1)
     {
         var field = Body(Sim.Build(), "Asteroid Field").GetComponent<ParallaxVolume>();
+        field.peakDensity = peak;
         field.maxRange = 100;
         field.innerRadius = inner;
         field.falloff = falloff;

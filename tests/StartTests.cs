@@ -208,6 +208,16 @@ public class StartTests
         Assert.Equal(9, ship.Modules.Count(m => m.IsAlive));
         Assert.True(Vector3.Distance(scene.startSector.playerStart, ship.transform.position) < 0.01f);
         Assert.True(Vector3.Distance(diedAt, ship.transform.position) > 2);
+
+        // Saved while dead, the restart loads the world and no ship.
+        Sim.Press(KeyCode.F9);
+        Sim.Seconds(0.5f);
+        Sim.Press(KeyCode.F6);
+        Assert.Null(GameManager.GameData.playerData.playerShipData);
+        var log = Sim.Log(() => Sim.Seconds(2));
+        Assert.DoesNotContain("Exception", log);
+        Assert.True(Player.PlayerShip == null);
+        Assert.Equal("sector_alpha_0_0", GameWorld.PlayerSector.name);
     }
 
     [Fact]
@@ -315,6 +325,9 @@ public class ArmorRuleTests
 
         Assert.Equal(100 - absorbed, health.TakeDamage(100), 0.01);
         Assert.Equal(before - (100 - absorbed), health.current, 0.01);
+
+        Assert.Equal(0f, health.TakeDamage(0)); // none to absorb
+        Assert.Equal(before - (100 - absorbed), health.current, 0.01);
     }
 
     [Fact]
@@ -364,6 +377,30 @@ public class EntityStatsRuleTests
     }
 
     static int Default(Stat stat) { return TeamManager.Instance.defaultStats.Single(s => s.stat == stat).value; }
+}
+
+// EngineSystem: turbo short of energy thrusts what that energy buys at the turbo rate.
+public class EngineRuleTests
+{
+    [Fact]
+    public void TurboShortOfEnergy_ThrustsLessThanFullTurbo()
+    {
+        var ship = Sim.Started();
+        Sim.Hold(KeyCode.W, KeyCode.LeftShift);
+        Sim.Frames(2);
+        float maxThrust = ship.Modules.OfType<EngineModule>().Sum(m => m.Efficacy * m.thrust);
+        float turboDraw = EngineSystem.E_PER_THRUST * maxThrust * 3;
+        float impulse = 0;
+        for (int i = 0; i < 3; i++) // a frame with a fixed step among them
+        {
+            ship.Reactor._energy = 0.9f * turboDraw;
+            Engine.Frame();
+            impulse = Math.Max(impulse, ship.Engines.EffectiveImpulse);
+        }
+        Sim.Release(KeyCode.W, KeyCode.LeftShift);
+
+        Assert.Equal(0.9f * EngineSystem.TURN_RATE, impulse, 3);
+    }
 }
 
 // ReactorSystem: refill at ENERGY_PRODUCTION_100 / 100 per second, capped at MaxEnergy.

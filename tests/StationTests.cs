@@ -86,6 +86,14 @@ public class StationTests
         Assert.True(station.panel.gameObject.activeSelf);
         Sim.Seconds(0.35f); // HIDE has ended
         Assert.False(station.panel.gameObject.activeSelf);
+
+        // Opened again while time still eases back, and closed: time returns to full speed.
+        Assert.InRange(Time.timeScale, 0.1f, 0.9f);
+        Sim.Press(KeyCode.F10);
+        Sim.Seconds(1);
+        station.SendMessage("CloseStation");
+        Sim.Seconds(1);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
