@@ -98,7 +98,7 @@ public class CameraController : MonoBehaviour
         Vector3 minimapPos = GameWorld.PlayerCoordinates.MapCoordinates;
         // Minimap height scales with game camera height and canvas aspect. For example, an
         // elevation of 2000 with aspect 2 gives 2000*2/4000 = 1.
-        minimapPos.y = gameCamera.transform.position.y * aspect / 4000f;
+        minimapPos.y = gameCamera.transform.position.y * aspect / SuperCoordinates.SECTOR_SIZE;
 
         mapCamera.transform.position = minimapPos;
 

@@ -382,8 +382,8 @@ public class GameWorld : Manager<GameWorld>
             int zDist = gs.SuperCoordinates.uZ - coord.uZ;
 
             Vector3 pos = Vector3.zero;
-            pos.x += xDist * 4000f;
-            pos.z += zDist * 4000f;
+            pos.x += xDist * SuperCoordinates.SECTOR_SIZE;
+            pos.z += zDist * SuperCoordinates.SECTOR_SIZE;
 
             pair.Value.gameObject.transform.position = pos;
         }

@@ -17,8 +17,8 @@ public class NexusIcon : MapIcon {
         set {
             nexus = (WarpNexus)value;
 
-            // Divides by 4000 to turn a world size into map units.
-            float localScale = scale / 4000f;
+            // Divides by the sector size to turn a world size into map units.
+            float localScale = scale / SuperCoordinates.SECTOR_SIZE;
             visual.transform.localScale = new Vector3(localScale, localScale, localScale);
 
             if (lineRenderer != null) {

@@ -11,7 +11,7 @@ public class PlanetIcon : MapIcon {
         set {
             planet = (Planet)value;
             // here, we need to scale our icon for the planet's radius (plus a little to handle oblong planets)
-            float localScale = scaleCorrection * planet.Scale / 4000f;
+            float localScale = scaleCorrection * planet.Scale / SuperCoordinates.SECTOR_SIZE;
             visual.transform.localScale = new Vector3(localScale, localScale, localScale);
             visual.material.SetColor("_TintColor", planet.mapTint);
         }

@@ -10,7 +10,7 @@ public class PlayerShipIcon : MapIcon {
         set {
             // The cast throws if the object is not a Ship.
             ship = (Ship)value;
-            float localScale = scale / 4000f;
+            float localScale = scale / SuperCoordinates.SECTOR_SIZE;
             visual.transform.localScale = new Vector3(localScale, localScale, localScale);
         }
     }

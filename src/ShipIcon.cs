@@ -16,7 +16,7 @@ public class ShipIcon : MapIcon {
 			ship = (Ship)value;
 			// With the default scale of 50 the visual is scaled to 50 / 4000 = 0.0125 on every
 			// axis.
-			float s = scale / 4000.0f;
+			float s = scale / SuperCoordinates.SECTOR_SIZE;
 			visual.transform.localScale = new Vector3(s, s, s);
             if (ship.Owner.IsEnemy(TeamId.PLAYER)) {
 				visual.GetComponent<Renderer>().material.SetColor("_TintColor", Manager<TeamManager>.Instance.enemyColor);

@@ -9,7 +9,7 @@ public class StarIcon : MapIcon {
         set {
             if (value is Star) {
                 star = (Star)value;
-                float s = scale / 4000.0f;
+                float s = scale / SuperCoordinates.SECTOR_SIZE;
                 visual.transform.localScale = new Vector3(s, s, s);
                 visual.GetComponent<Renderer>().material.SetColor("_TintColor", star.mapTint);
             } else {

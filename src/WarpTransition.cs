@@ -41,9 +41,9 @@ public class WarpTransition : GameTransition {
 
         Vector3 normMapDist = (destination.MapCoordinates - GameWorld.PlayerCoordinates.MapCoordinates).normalized;
         
-        // The 4000 factor converts world units to map units, as in line 683; the overshoot of 80
+        // SECTOR_SIZE converts world units to map units; the overshoot of 80
         // world units shifts the target 0.02 map units past the destination.
-        adjustedMapDest += normMapDist / 4000f * overshoot;
+        adjustedMapDest += normMapDist / SuperCoordinates.SECTOR_SIZE * overshoot;
         SoundManager.PlaySound(SoundManager.GameSound.WARP_OUT, Player.PlayerPosition, 0.5f);
     }
 
@@ -52,7 +52,7 @@ public class WarpTransition : GameTransition {
         // Turns at most about one radian per second toward the target.
         Vector3 newDir = Vector3.RotateTowards(Player.PlayerShip.transform.forward, mapDist, Time.deltaTime, 0);
         Player.PlayerShip.transform.rotation = Quaternion.LookRotation(newDir);
-        float worldDist = (mapDist).magnitude * 4000f;
+        float worldDist = mapDist.magnitude * SuperCoordinates.SECTOR_SIZE;
 
         switch (state) {
             case WarpState.WARP_OUT:
