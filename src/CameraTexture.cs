@@ -15,13 +15,8 @@ public class CameraTexture : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
     {
         get
         {
-            RaycastHit[] hits;
-
-            Vector3 mousePosition = MousePosition;
-            Ray ray = sourceCamera.ViewportPointToRay(mousePosition);
-            hits = Physics.RaycastAll(ray, Mathf.Infinity, layerMask);
-
-            return hits;
+            Ray ray = sourceCamera.ViewportPointToRay(MousePosition);
+            return Physics.RaycastAll(ray, Mathf.Infinity, layerMask);
         }
     }
 

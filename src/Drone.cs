@@ -148,7 +148,7 @@ public class Drone : MonoBehaviour, IPoolableComponent {
 		if (current != null) {
 			Destroy(current);
 		}
-		current = (DronePattern)Instantiate(patterns[patternIndex]);
+		current = Instantiate(patterns[patternIndex]);
 		current.Init(this);
 		patternIndex++;
 	}

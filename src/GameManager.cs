@@ -100,7 +100,7 @@ public class GameManager : Manager<GameManager>, ISaveable<GameData>{
 			Debug.LogError("Transition already in progress");
 			return null;
 		}
-		Instance._transition = (GameTransition)Instantiate(transitionPrefab);
+		Instance._transition = Instantiate(transitionPrefab);
 		return Transition;
 	}
 

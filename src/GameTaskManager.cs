@@ -142,7 +142,6 @@ public class GameTaskManager : Manager<GameTaskManager>
             // Elapsed is counted in unscaled time, so pausing or slowing time does not stall task
             // deadlines.
             task.elapsed += Time.unscaledDeltaTime;
-            var ticks = stopwatch.ElapsedTicks;
             // If we're already pending for too long, go even if overruning budget
             if (stopwatch.ElapsedMilliseconds > maxFrameMS)
             {

@@ -260,9 +260,6 @@ public class GameWorld : Manager<GameWorld>
             if (sc.OutOfSector)
             {
                 sc = SuperCoordinates.Normalized(sc);
-                float playerDeltaX = sc.localX - Player.PlayerPosition.x;
-                float playerDeltaZ = sc.localZ - Player.PlayerPosition.z;
-
                 Player.PlayerShip.transform.position =
                     new Vector3(sc.localX, 0, sc.localZ);
             }

@@ -132,7 +132,7 @@ public class HexGrid<T> : MonoBehaviour where T : MonoBehaviour, IHexCell
         }
         else
         {
-            T newCell = GameObject.Instantiate(cellPrefab) as T;
+            T newCell = GameObject.Instantiate(cellPrefab);
             newCell.transform.parent = transform;
             newCell.Coordinates = coord;
             newCell.transform.localPosition = GetCellPosition(coord);

@@ -130,7 +130,6 @@ public class Intercept
         {
             deltaAngle -= 2 * Mathf.PI;
         }
-        float deltaAngleDegrees = deltaAngle * Mathf.Rad2Deg;
-        return deltaAngleDegrees;
+        return deltaAngle * Mathf.Rad2Deg;
     }
 }

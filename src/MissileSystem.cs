@@ -93,7 +93,7 @@ public class MissileSystem : ShipSystem<MissileModule> {
 
     // Visualize fabrication as rate of missiles per second, multiplied by
     // energy consumption rate.
-    float percentTick = (float) fabRate * Time.deltaTime;
+    float percentTick = fabRate * Time.deltaTime;
     // Each whole missile costs FabricationEnergy, paid out in fractions as it is made.
     float energyNeeded = this.FabricationEnergy * percentTick;
 

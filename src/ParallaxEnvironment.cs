@@ -78,7 +78,7 @@ public class ParallaxEnvironment : MonoBehaviour {
 
 		// With density 0.5 and 10 elements, elements 0 to 4 are active and 5 to 9 are hidden.
 		for (var n = 0; n < maxElements; n++) {
-			var go = (GameObject)Instantiate(prefab);
+			var go = Instantiate(prefab);
 			go.transform.parent = transform;
 			var pos = Camera.main.transform.position;
 			pos.x += Random.Range(-width/2, width/2);

@@ -152,7 +152,7 @@ public class ParallaxVolume : PersistentObject {
 	}
 
 	protected virtual GameObject CreateElement(ParallaxRegion volume) {
-		return (GameObject)Instantiate(volume.ChooseElement(), volume.container);
+		return Instantiate(volume.ChooseElement(), volume.container);
 	}
 
 	/// <summary>

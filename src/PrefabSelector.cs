@@ -62,8 +62,7 @@ public class PrefabSelector : MonoBehaviour
             Initialize();
         }
 
-        GameObject prefab = selector.ChooseElement();
-        return prefab;
+        return selector.ChooseElement();
     }
 
     public GameObject RandomPrefab(System.Random rand)
@@ -75,7 +74,6 @@ public class PrefabSelector : MonoBehaviour
 
         // NextDouble lies in [0,1), inside the selector's accepted range. The same seed repeats
         // the same picks.
-        GameObject prefab = selector.ChooseElement(rand.NextDouble());
-        return prefab;
+        return selector.ChooseElement(rand.NextDouble());
     }
 }

@@ -255,7 +255,7 @@ public class ShipAI : MonoBehaviour, IPersistentComponent {
         }
 
         nearbyTargets.Clear();
-        int rayHits = Physics.OverlapSphereNonAlloc(transform.position, threatDistance, colliderBuffer, (int)TeamManager.ThreatLayerMask);
+        int rayHits = Physics.OverlapSphereNonAlloc(transform.position, threatDistance, colliderBuffer, TeamManager.ThreatLayerMask);
         for (int i = 0; i < rayHits; i++) {
             Collider coll = colliderBuffer[i];
             Health health = coll.GetComponent<Health>();
@@ -284,12 +284,11 @@ public class ShipAI : MonoBehaviour, IPersistentComponent {
         float r = Ship.Rigid.velocity.magnitude * COLLISION_LOOK_AHEAD + 10; // 10 is a buffer
         // Create a point in the node_graph where the ship will be COLLISION_LOOK_AHEAD seconds in the future,
         // then check for nearby objects
-        int rayHits = Physics.OverlapSphereNonAlloc(forwardPos, r, colliderBuffer, (int)TeamManager.CollisionLayerMask);
+        int rayHits = Physics.OverlapSphereNonAlloc(forwardPos, r, colliderBuffer, TeamManager.CollisionLayerMask);
         for (int i = 0; i < rayHits; i++) {
             Rigidbody rigid = colliderBuffer[i].attachedRigidbody;
             // Excludes the ship's own rigidbody so it never counts as a threat to itself.
             if (rigid != null && rigid != Ship.Rigid) {
-                float dist = (Vector3.Distance(this.Ship.Position, rigid.transform.position));
                 float thisVal = EvaluateCollision (rigid);
                 // Only positive values replace the threat, so an empty scan leaves it null with
                 // value 0.

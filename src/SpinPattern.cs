@@ -17,7 +17,7 @@ public class SpinPattern : DronePattern {
 		var cross = Vector3.Cross(drone.transform.forward, drone.transform.up);
 		var targetPos = drone.transform.position + cross;
 		TurnToTarget(targetPos, turnMultiplier);
-		var angleDegreesLook = Mathf.Atan2(drone.transform.forward.z, drone.transform.forward.x) * Mathf.Rad2Deg;;
+		var angleDegreesLook = Mathf.Atan2(drone.transform.forward.z, drone.transform.forward.x) * Mathf.Rad2Deg;
 		// DeltaAngle handles the wrap at ±180, so the sum is not thrown off by jumps.
 		deltaDegrees += Mathf.DeltaAngle(lastAngleDegrees, angleDegreesLook);
 		lastAngleDegrees = angleDegreesLook;

@@ -49,8 +49,7 @@ public class TractorBeam : MonoBehaviour {
 		}
 		for (var l = 0; l < lines.Count; l++) {
 			var line = lines[l];
-			var wave = Vector3.zero;
-			wave = (drop.transform.position - ship.Position);
+			var wave = drop.transform.position - ship.Position;
 			// Each line is shifted by two radians of phase, so the lines twist apart around the
 			// straight path.
 			wave.x += Mathf.Cos(timer + l * 2) * 1.5f;
