@@ -93,7 +93,7 @@ public class EngineSystem : ShipSystem<EngineModule> {
 		// them 1250 and 1.05.
 		float eDraw = E_PER_THRUST*impulse;
 		if(TurboOn) {
-			impulse *= TURN_RATE;
+			impulse *= 2.5f;
 			eDraw *= 3;
 		}
 		// When stored energy can't cover the draw, thrust drops to what that energy buys, and all

@@ -17,10 +17,6 @@ public class Ship : PersistentObject {
   /// produced.
   /// </summary>
   public const float COLLISION_MIN_IMPULSE = 60f;
-  /// <summary>
-  /// Also reused as the minimum scale and as the factor that turns REPAIR_RATE_100 into per-second
-  /// repair.
-  /// </summary>
   public const float COLLISION_DAMAGE = 0.01f;
 
   public Transform moduleContainer;
@@ -63,9 +59,9 @@ public class Ship : PersistentObject {
     get { return this.transform.localScale.x; }
     set {
       float scale = value;
-      if ( scale < Ship.COLLISION_DAMAGE ) {
+      if ( scale < 0.01f ) {
         Debug.LogError( "Scale too low, setting to 0.01f" );
-        scale = Ship.COLLISION_DAMAGE;
+        scale = 0.01f;
       }
       this.transform.localScale = new Vector3( scale, scale, scale );
     }
@@ -258,7 +254,7 @@ public class Ship : PersistentObject {
 
     // Automatically repair modules within hull
     float repairAmount = this.Stats.GetStatValue( Stat.REPAIR_RATE_100 )
-                       * Ship.COLLISION_DAMAGE * Time.deltaTime;
+                       * 0.01f * Time.deltaTime;
 
     ShipModule repairable = null;
     float maxRepair = 0;

@@ -399,7 +399,7 @@ public class EngineRuleTests
         }
         Sim.Release(KeyCode.W, KeyCode.LeftShift);
 
-        Assert.Equal(0.9f * EngineSystem.TURN_RATE, impulse, 3);
+        Assert.Equal(0.9f * 2.5f, impulse, 3);
     }
 }
 
