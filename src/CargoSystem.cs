@@ -43,8 +43,8 @@ public class CargoSystem : ShipSystem<CargoModule> {
           if ( drop != null ) {
 
             // Make the tractorbeam visual effect
-            GameObject tBeamPrefab = PrefabManager.GetInstance( "Tractor Beam" );
-            TractorBeam tBeam = tBeamPrefab.GetComponent<TractorBeam>();
+            GameObject tBeamInstance = PrefabManager.GetInstance( "Tractor Beam" );
+            TractorBeam tBeam = tBeamInstance.GetComponent<TractorBeam>();
             tBeam.maxDistance = PickUpDistance + 2;
             tBeam.ship = this.Ship;
             tBeam.drop = drop;

@@ -19,10 +19,10 @@ public class ParallaxEnvironment : MonoBehaviour {
 	}
 
 	void LateUpdate () {
-		var cameraX = Camera.main.transform.position.x - width/2;
-		var cameraXx = Camera.main.transform.position.x + width/2;
-		var cameraZ = Camera.main.transform.position.z + height/2;
-		var cameraZz = Camera.main.transform.position.z - height/2;
+		var cameraMinX = Camera.main.transform.position.x - width/2;
+		var cameraMaxX = Camera.main.transform.position.x + width/2;
+		var cameraMaxZ = Camera.main.transform.position.z + height/2;
+		var cameraMinZ = Camera.main.transform.position.z - height/2;
 
 
 		// Each child's index in the hierarchy, taken as a fraction of the count, is its threshold.
@@ -34,19 +34,19 @@ public class ParallaxEnvironment : MonoBehaviour {
 			var reset = false;
 			var pos = e.position;
 			// A prop that leaves one side reappears on the other side, one box size away.
-			if (pos.x < cameraX) {
+			if (pos.x < cameraMinX) {
 				reset = true;
 				pos.x += width;
 			}
-			if (pos.x > cameraXx) {
+			if (pos.x > cameraMaxX) {
 				reset = true;
 				pos.x -= width;
 			}
-			if (pos.z > cameraZ) {
+			if (pos.z > cameraMaxZ) {
 				reset = true;
 				pos.z -= height;
 			}
-			if (pos.z < cameraZz) {
+			if (pos.z < cameraMinZ) {
 				reset = true;
 				pos.z += height;	
 			}

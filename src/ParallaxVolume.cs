@@ -100,10 +100,10 @@ public class ParallaxVolume : PersistentObject {
 		// The density is measured on the y = 0 plane under the camera and is only exposed for
 		// other code to read.
 		currentDensity = GetLocalDensity(pos);
-		var cameraX = targetCamera.transform.position.x - volume.width/2;
-		var cameraXx = targetCamera.transform.position.x + volume.width/2;
-		var cameraZ = targetCamera.transform.position.z + volume.height/2;
-		var cameraZz = targetCamera.transform.position.z - volume.height/2;
+		var cameraMinX = targetCamera.transform.position.x - volume.width/2;
+		var cameraMaxX = targetCamera.transform.position.x + volume.width/2;
+		var cameraMaxZ = targetCamera.transform.position.z + volume.height/2;
+		var cameraMinZ = targetCamera.transform.position.z - volume.height/2;
 
 
 		var elemIndex = 0;
@@ -114,19 +114,19 @@ public class ParallaxVolume : PersistentObject {
 			var reset = false;
 			var ePos = e.position;
 			// The else-if means an element moves at most one box width per axis per frame.
-			if (ePos.x < cameraX) {
+			if (ePos.x < cameraMinX) {
 				reset = true;
 				ePos.x += volume.width;
 			}
-			else if (ePos.x > cameraXx) {
+			else if (ePos.x > cameraMaxX) {
 				reset = true;
 				ePos.x -= volume.width;
 			}
-			if (ePos.z > cameraZ) {
+			if (ePos.z > cameraMaxZ) {
 				reset = true;
 				ePos.z -= volume.height;
 			}
-			else if (ePos.z < cameraZz) {
+			else if (ePos.z < cameraMinZ) {
 				reset = true;
 				ePos.z += volume.height;	
 			}

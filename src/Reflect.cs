@@ -10,15 +10,15 @@ public class Reflect
     /// </summary>
     public static void CopyValuesAndStrings(object obj1, object obj2)
     {
-        Type typeParameterType1 = obj1.GetType();
-        Type typeParameterType2 = obj2.GetType();
-        FieldInfo[] srcFields = typeParameterType1.GetFields();
+        Type srcType = obj1.GetType();
+        Type targetType = obj2.GetType();
+        FieldInfo[] srcFields = srcType.GetFields();
         foreach (FieldInfo srcField in srcFields)
         {
             if ((srcField.FieldType.IsValueType) ||
                 (srcField.FieldType == typeof(string)))
             {
-                FieldInfo targetField = typeParameterType2.GetField(srcField.Name);
+                FieldInfo targetField = targetType.GetField(srcField.Name);
                 if ((targetField != null) && (targetField.FieldType == srcField.FieldType))
                 {
                     targetField.SetValue(obj2, srcField.GetValue(obj1));

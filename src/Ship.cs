@@ -453,8 +453,8 @@ public class Ship : PersistentObject {
 
   public override void LoadFromData( PersistentData data ) {
     base.LoadFromData( data );
-    ShipData _data = ( ShipData ) data;
-    Shipbuilder.BuildShipFromData( this, _data );
+    ShipData shipData = ( ShipData ) data;
+    Shipbuilder.BuildShipFromData( this, shipData );
   }
 
   protected override void Kill() {

@@ -115,11 +115,11 @@ public class ShipAI : MonoBehaviour, IPersistentComponent {
         }
         // With no current waypoint, the first id that resolves is taken rather than the next one.
         if (currentWaypoint == null) {
-            PersistentObject uoTest = null;
+            PersistentObject candidate = null;
             for (int i = 0; i < waypoints.Count; i++) {
-                uoTest = GameWorld.GetPersistent(waypoints[i]);
-                if (uoTest != null) {
-                    currentWaypoint = uoTest;
+                candidate = GameWorld.GetPersistent(waypoints[i]);
+                if (candidate != null) {
+                    currentWaypoint = candidate;
                     return;
                 }
             }

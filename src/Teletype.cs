@@ -73,31 +73,31 @@ public class Teletype : MonoBehaviour
         // The text is built in three parts: revealed text in the normal color, the next character
         // in the caret color, and the rest at alpha 1/255. Because the whole string is always laid
         // out, lines keep their final wrapping.
-        string SHOWN = _content;
+        string shown = _content;
         if (charPos < _content.Length)
         {
-            SHOWN = "<color=#" + ColorUtility.ToHtmlStringRGBA(normalColor) + ">" + _content.Substring(0, charPos) + "</color>";
+            shown = "<color=#" + ColorUtility.ToHtmlStringRGBA(normalColor) + ">" + _content.Substring(0, charPos) + "</color>";
         }
 
-        string CARET = string.Empty;
+        string caret = string.Empty;
         if (charPos < _content.Length)
         {
-            CARET = "<color=#" + ColorUtility.ToHtmlStringRGBA(caretColor) + ">" + _content.Substring(charPos, 1) + "</color>";
+            caret = "<color=#" + ColorUtility.ToHtmlStringRGBA(caretColor) + ">" + _content.Substring(charPos, 1) + "</color>";
         }
 
-        string REST = string.Empty;
+        string rest = string.Empty;
         if (charPos + 1 < _content.Length)
         {
-            REST = "<color=#00000001>" + _content.Substring(charPos + 1) + "</color>";
+            rest = "<color=#00000001>" + _content.Substring(charPos + 1) + "</color>";
         }
 
         if (text != null)
         {
-            text.text = SHOWN + CARET + REST;
+            text.text = shown + caret + rest;
         }
         if (tmpText != null)
         {
-            tmpText.text = SHOWN + CARET + REST;
+            tmpText.text = shown + caret + rest;
         }
     }
 }
