@@ -6,7 +6,7 @@ using Xunit;
 
 using Object = UnityEngine.Object;
 
-// The jobs of issue "Combat", played on the game scene the start program builds.
+// Combat, played on the game scene the start program builds.
 public class CombatTests
 {
     // Enemies hold still: no AI, no drift.

@@ -6,7 +6,7 @@ using Xunit;
 
 using Object = UnityEngine.Object;
 
-// The jobs of issue "Missiles, fighters and drones, enemy AI", played on the start's game scene.
+// Missiles, fighters and drones, enemy AI, played on the start's game scene.
 public class DroneTests
 {
     // An enemy moved to a place at rest, facing -Z (toward the player's start); parked ones also lose

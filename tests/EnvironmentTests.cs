@@ -9,7 +9,7 @@ using Xunit;
 
 using Object = UnityEngine.Object;
 
-// The jobs of issue "Environment and effects, background tasks, the hex grid demo", played on the
+// Environment and effects, background tasks, the hex grid demo, played on the
 // game scene and the demo scene the start program builds.
 public class EnvironmentTests
 {

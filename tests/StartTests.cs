@@ -6,7 +6,7 @@ using Xunit;
 
 using Object = UnityEngine.Object;
 
-// The jobs of issue "Start", played on the game scene the start program builds.
+// The start, played on the game scene the start program builds.
 public class StartTests
 {
     [Fact]

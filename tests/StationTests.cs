@@ -6,7 +6,7 @@ using Xunit;
 
 using Object = UnityEngine.Object;
 
-// The jobs of issue "Station and shipyard", played on the game scene the start program builds.
+// Station and shipyard, played on the game scene the start program builds.
 public class StationTests
 {
     // F10, then past the SHOW clip (0.3 s) and the pause's easing: the Command area is open.

@@ -7,7 +7,7 @@ using Xunit;
 
 using Object = UnityEngine.Object;
 
-// The jobs of issue "World: sector streaming, warp, map and edgedar", played on the game scene the start builds.
+// World: sector streaming, warp, map and edgedar, played on the game scene the start builds.
 public class WorldTests
 {
     // The started scene with the enemies' AI off and their engines and drift stopped, so nothing moves on its own.
