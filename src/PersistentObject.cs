@@ -179,8 +179,7 @@ public abstract class PersistentObject : MonoBehaviour, ISaveable<PersistentData
         prefabName = data.prefabName;
 
         // Position
-        var worldPos = new Vector3(data.x, data.y, data.z);
-        transform.localPosition = worldPos;
+        transform.localPosition = new Vector3(data.x, data.y, data.z);
         transform.localRotation = data.rotation;
 
         // Components
